@@ -1,0 +1,16 @@
+namespace CSharpUtils.HTTPClientUtils.HTTPClient
+{
+    internal class ClientFactory
+    {
+        public IClient CreateClient(ClientType clientType, string hostName, int port, string uName, string pwd)
+        {
+            IClient client = clientType switch
+            {
+                ClientType.DIRECT => new directClient(),
+                ClientType.PROXY => new proxyClient(hostName, port, uName, pwd),
+                _ => new directClient()
+            };
+            return client;
+        }
+    }
+}

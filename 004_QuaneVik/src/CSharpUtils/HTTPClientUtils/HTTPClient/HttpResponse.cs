@@ -1,0 +1,8 @@
+namespace CSharpUtils.HTTPClientUtils.HTTPClient
+{
+    internal struct HttpResponse
+    {
+        public string response;
+        public int statusCode;
+    }
+}

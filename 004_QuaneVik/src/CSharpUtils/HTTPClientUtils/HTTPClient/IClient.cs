@@ -1,0 +1,8 @@
+namespace CSharpUtils.HTTPClientUtils.HTTPClient
+{
+    using System.Net.Http;
+    interface IClient
+    {
+        HttpClient getClient();
+    }
+}

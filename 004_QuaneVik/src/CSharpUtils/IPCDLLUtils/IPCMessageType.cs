@@ -1,0 +1,10 @@
+namespace CSharpUtils.IPCDllUtils
+{
+    public enum IPCMessageType
+    {
+        DEFAULT,
+        ACK,
+        COMMAND,
+        MESSAGE
+    }
+}

@@ -1,0 +1,7 @@
+namespace CSharpUtils.WebSocketUtils.ProtocolHandlers
+{
+    public interface IProtocolHandler : IProtocolConsumer
+    {
+        bool RegisterToProtocol(string protocol, IProtocolConsumer handler);
+    }
+}

@@ -1,0 +1,6 @@
+namespace QuaneVik.ViewModels
+{
+    public class LoadingSplashViewModel : ViewModelBase
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace QuaneVik.ViewModels
+{
+    public class WaitingForConfirmationViewModel : ViewModelBase
+    {
+        public WaitingForConfirmationViewModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace QuaneVik.Models.ProtocolHandlers
+{
+    public interface IProtocolHandler
+    {
+        void HandleProtocol(string Protocol, string RemainingProtocolToBeProcessed = "");
+    }
+}

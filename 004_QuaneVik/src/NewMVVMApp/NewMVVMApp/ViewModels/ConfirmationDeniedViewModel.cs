@@ -1,0 +1,9 @@
+namespace QuaneVik.ViewModels
+{
+    public class ConfirmationDeniedViewModel : ViewModelBase
+    {
+        public ConfirmationDeniedViewModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace QuaneVik.ViewModels
+{
+    public class CustomerJoinDurationTimerExceededViewModel: ViewModelBase
+    {
+        public CustomerJoinDurationTimerExceededViewModel()
+        {
+        }
+    }
+}

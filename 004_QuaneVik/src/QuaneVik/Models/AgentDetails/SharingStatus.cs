@@ -1,0 +1,10 @@
+namespace QuaneVik.Models.AgentDetails
+{
+    public enum SharingStatus
+    {
+        WaitingForConfirmation,
+        SharingAccepted,
+        SharingDenied,
+        ConfirmationTimedOut,
+    }
+}

@@ -1,0 +1,10 @@
+namespace QuaneVik.Models.FeatureDetails
+{
+    public enum ClipboardSettings
+    {
+        AllowTwoWayClipboard = 0,
+        AllowAgentToViewerClipboard,
+        AllowViewerToAgentClipboard,
+        DoNotAllowClipboard
+    }
+}

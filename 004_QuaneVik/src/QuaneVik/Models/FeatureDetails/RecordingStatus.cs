@@ -1,0 +1,10 @@
+namespace QuaneVik.Models.FeatureDetails
+{
+    public enum RecordStatus
+    {
+        Enabled,
+        StorageFull,
+        NotConfigured,
+        NotAvailable,
+    }
+}

@@ -1,0 +1,11 @@
+namespace QuaneVik.Models.PermissionsManager
+{
+    public enum EditionType
+    {
+        Trial = 0,
+        Free,
+        Standard,
+        Professional,
+        Enterprise
+    }
+}

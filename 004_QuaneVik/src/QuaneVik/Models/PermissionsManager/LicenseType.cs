@@ -1,0 +1,8 @@
+namespace QuaneVik.Models.PermissionsManager
+{
+    internal enum LicenseType
+    {
+        Trial = 0,
+        Licensed
+    }
+}

@@ -1,0 +1,8 @@
+namespace QuaneVik.Services.DependencyManager
+{
+    public enum AdditionalDependencies
+    {
+        RemoteAudio,
+        FileTransfer
+    }
+}

@@ -1,0 +1,11 @@
+namespace QuaneVik.Services.HttpClient
+{
+    public enum ContentType
+    {
+        PlainText,
+        Json,
+        URLEncoded,
+        MultiPartFormData,
+        FileUpload
+    }
+}

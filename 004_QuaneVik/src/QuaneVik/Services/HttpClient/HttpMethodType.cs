@@ -1,0 +1,10 @@
+namespace QuaneVik.Services.HttpClient
+{
+    public enum HttpMethodType
+    {
+        Get,
+        Post,
+        Put,
+        Download
+    }
+}

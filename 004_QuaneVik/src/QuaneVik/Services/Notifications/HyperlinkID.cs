@@ -1,0 +1,11 @@
+namespace QuaneVik.Services.Notifications
+{
+    public enum HyperlinkID
+    {
+        DefaultHyperlinkCommand,
+        ElevateToAdminMode,
+        AutoImageQuality,
+        NetworkStats,
+        UpgradePlan,
+    }
+}

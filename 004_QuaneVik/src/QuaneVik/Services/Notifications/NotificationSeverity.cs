@@ -1,0 +1,11 @@
+namespace QuaneVik.Services.Notifications
+{
+    public enum NotificationSeverity
+    {
+        DefaultNotificationSeverity,
+        Info,
+        Warning,
+        Success,
+        Failure
+    }
+}

@@ -1,0 +1,10 @@
+namespace QuaneVik.ViewModels.Commands
+{
+    public enum AdministratorTasksCommands
+    {
+        CleanupDisk,
+        ConfigureCleanup,
+        TaskScheduler,
+        UpdateGroupPolicy
+    }
+}

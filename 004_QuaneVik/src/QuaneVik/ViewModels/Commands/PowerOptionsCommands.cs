@@ -1,0 +1,11 @@
+namespace QuaneVik.ViewModels.Commands
+{
+    public enum PowerOptionsCommands
+    {
+        LockScreen,
+        LogOff,
+        Reboot,
+        SafeReboot,
+        ShutDown
+    }
+}

@@ -1,0 +1,8 @@
+namespace QuaneVik.ViewModels.Commands
+{
+    public enum VirtualMonitorCommands
+    {
+        RemoveVirtualMonitor,
+        AddVirtualMonitor
+    }
+}

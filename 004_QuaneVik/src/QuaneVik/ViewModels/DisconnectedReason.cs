@@ -1,0 +1,12 @@
+namespace QuaneVik.ViewModels
+{
+    public enum DisconnectedReason
+    {
+        SessionExpired,
+        InvalidSessionKey,
+        InvalidBuildVersion,
+        ExceptionInGateway,
+        AppServerNotReachable,
+        ReconnectLater
+    }
+}

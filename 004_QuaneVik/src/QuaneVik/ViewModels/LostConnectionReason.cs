@@ -1,0 +1,10 @@
+namespace QuaneVik.ViewModels
+{
+    public enum LostConnectionReason
+    {
+        ConnectionLostOnTechnicianSide,
+        ConnectionLostOnAgentSide,
+        AgentLoggedOff,
+        AgentReboot
+    }
+}

@@ -1,0 +1,8 @@
+namespace QuaneVik.ViewModels
+{
+    public enum ServerNotReachableReason
+    {
+        GatewayLimitReached,
+        NewtworkNotAvailable
+    }
+}
