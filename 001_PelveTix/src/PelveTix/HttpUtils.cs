@@ -1,5 +1,5 @@
 using System;
-using Http_Client;
+using CSharpUtils.HTTPClientUtils.HTTPClient;
 
 namespace PelveTix
 {
@@ -12,8 +12,8 @@ namespace PelveTix
                 int statusCode = 0;
                 string responseString = "";
                 HttpClientWrapper HttpClient = new HttpClientWrapper();
-                HttpClient.InitSession(ClientType.CONN_CLIENT_MAIN, "", 0, "", "");
-                HttpClient.InitializeLogger(ReportObj.HttpLogFile);
+                HttpClient.InitSession(ClientType.DIRECT, "", 0, "", "");
+                CSharpUtils.Logger.Logger.Instance.InitializeLogger(ReportObj.HttpLogFile);
                 
 
                 upload_id = ReportObj.Module;
@@ -34,11 +34,11 @@ namespace PelveTix
                 }
                 if (ReportObj.UploadFileIndic.Equals("temp"))
                 {
-                    HttpClient.SendRequestForPost(ReportObj.URL, ReportObj.TempReportPath, ref statusCode, ref responseString, Http_Client.POST_TYPE.post_file);
+                    HttpClient.SendRequestForPost(ReportObj.URL, ReportObj.TempReportPath, ref statusCode, ref responseString, POST_TYPE.FILE_UPLOAD);
                 }
                 else
                 {
-                    HttpClient.SendRequestForPost(ReportObj.URL, ReportObj.ReportPath, ref statusCode, ref responseString, Http_Client.POST_TYPE.post_file);
+                    HttpClient.SendRequestForPost(ReportObj.URL, ReportObj.ReportPath, ref statusCode, ref responseString, POST_TYPE.FILE_UPLOAD);
                 }
                 ReportObj.Statuscode = statusCode;
                 ReportObj.Response = responseString;

@@ -79,7 +79,7 @@ namespace CSharpUtils.CrashHandlerUtil
             }
             catch(Exception ex)
             {
-                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, action: "CreateInstance");
+                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, CallerMemberName: "CreateInstance");
                 return false;
             }
         }
@@ -125,7 +125,7 @@ namespace CSharpUtils.CrashHandlerUtil
             }
             catch(Exception ex)
             {
-                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, action: ".ctor");
+                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, CallerMemberName: ".ctor");
             }
         }
 
@@ -345,7 +345,7 @@ namespace CSharpUtils.CrashHandlerUtil
             }
             catch (Exception ex)
             {
-                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, action:"HandleCrash");
+                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, CallerMemberName: "HandleCrash");
             }
         }
 
@@ -538,7 +538,7 @@ namespace CSharpUtils.CrashHandlerUtil
             }
             catch (Exception ex)
             {
-                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, action: "RequestReportException");
+                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, CallerMemberName: "RequestReportException");
             }
         }
 
@@ -556,7 +556,7 @@ namespace CSharpUtils.CrashHandlerUtil
             }
             catch (Exception ex)
             {
-                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, action: "RequestRestartProcess");
+                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, CallerMemberName: "RequestRestartProcess");
             }
 
 
@@ -575,7 +575,7 @@ namespace CSharpUtils.CrashHandlerUtil
             }
             catch (Exception ex)
             {
-                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, action: "RespondRelaunchConfirm");
+                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, CallerMemberName: "RespondRelaunchConfirm");
             }
         }
 
@@ -592,7 +592,7 @@ namespace CSharpUtils.CrashHandlerUtil
             }
             catch (Exception ex)
             {
-                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, action: "RequestSendLogFiles");
+                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, CallerMemberName: "RequestSendLogFiles");
             }
         }
 
@@ -609,7 +609,7 @@ namespace CSharpUtils.CrashHandlerUtil
             }
             catch (Exception ex)
             {
-                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, action: "NotifyProperEnd");
+                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, CallerMemberName: "NotifyProperEnd");
             }
         }
 
@@ -626,7 +626,7 @@ namespace CSharpUtils.CrashHandlerUtil
             }
             catch (Exception ex)
             {
-                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, action: "RequestStopAll");
+                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, CallerMemberName: "RequestStopAll");
             }
         }
 
@@ -640,7 +640,7 @@ namespace CSharpUtils.CrashHandlerUtil
             }
             catch (Exception ex)
             {
-                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, action: "ClosePipe");
+                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, CallerMemberName: "ClosePipe");
             }
         }
 
@@ -657,7 +657,7 @@ namespace CSharpUtils.CrashHandlerUtil
             }
             catch (Exception ex)
             {
-                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, action: "RequestCloseCrashHandler");
+                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, CallerMemberName: "RequestCloseCrashHandler");
             }
         }
 
@@ -674,7 +674,7 @@ namespace CSharpUtils.CrashHandlerUtil
             }
             catch (Exception ex)
             {
-                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, action: "InitiateChildProcessMonitoring");
+                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\n" + "ErrorMessage: " + ex.Message, CallerMemberName: "InitiateChildProcessMonitoring");
             }
         }        
     }

@@ -51,7 +51,7 @@ namespace CrashHandler
         {
             try
             {
-                string MutexName = "ZACrashHandlerMutex" + PipeKey;
+                string MutexName = "VellaRaMutex" + PipeKey;
                 bool CreateNew = false;
                 CrashHandlerMutex = new Mutex(true, MutexName, out CreateNew);
                 return CreateNew;
