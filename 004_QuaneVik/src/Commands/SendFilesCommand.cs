@@ -18,11 +18,9 @@ using System.Web;
 using System.Windows;
 using System.Windows.Forms;
 using QuaneVik.Models.AgentDetails;
-using QuaneVik.Models.ApplicationSettings;
 using QuaneVik.Models.FeatureDetails;
 using QuaneVik.Models.SessionDetails;
 using QuaneVik.Resources;
-using QuaneVik.Services.HttpService;
 using QuaneVik.Services.Notifications;
 using QuaneVik.Services.Thread;
 

@@ -16,10 +16,8 @@ using CSharpUtils.Logger;
 using CSharpUtils.WebSocketUtils.ProtocolHandlers;
 using CSharpUtils.WebSocketUtils.ProxyDetector;
 using QuaneVik.Resources;
-using QuaneVik.Services.Device;
 using QuaneVik.Services.NativeMethods;
 using QuaneVik.Services.Thread;
-using QuaneVik.Utils;
 using QuaneVik.ViewModels;
 
 namespace QuaneVik

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using CSharpUtils.CrashHandlerUtil;
 using ViewerControlLibrary;
-using QuaneVik.Constants;
 using QuaneVik.ViewModels.Commands;
 
 namespace QuaneVik.Dialogs.UserControls

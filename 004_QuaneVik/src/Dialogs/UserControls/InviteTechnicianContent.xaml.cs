@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using CSharpUtils.CrashHandlerUtil;
-using QuaneVik.Dialogs.BaseClasses;
 using QuaneVik.ViewModels.Commands;
 using QuaneVik.Services.Thread;
 using CSharpUtils.Logger;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using CSharpUtils.CrashHandlerUtil;
 using ViewerControlLibrary;
-using QuaneVik.Dialogs.BaseClasses;
 using QuaneVik.Services.Thread;
 using QuaneVik.ViewModels.Commands;
 

@@ -1,7 +1,5 @@
 using CSharpUtils;
-using CSharpUtils.Attributes;
 using CSharpUtils.CrashHandlerUtil;
-using CSharpUtils.Exceptions;
 using CSharpUtils.Logger;
 using CSharpUtils.WebSocketUtils.ProtocolHandlers;
 using Newtonsoft.Json.Linq;

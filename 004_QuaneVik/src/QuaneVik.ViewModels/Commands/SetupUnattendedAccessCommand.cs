@@ -4,7 +4,6 @@ using CSharpUtils.Logger;
 using QuaneVik.Dialogs;
 using QuaneVik.Models.AgentDetails;
 using QuaneVik.Models.FeatureDetails;
-using QuaneVik.Models.LogCollection;
 using QuaneVik.Models.PermissionsManager;
 using QuaneVik.Services.HttpClient;
 using QuaneVik.Services.Notifications;

@@ -11,22 +11,18 @@ namespace QuaneVik.ViewModels
     using System.Windows.Threading;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
-    using QuaneVik.Helpers;
-    using QuaneVik.Helpers.FeatureHelpers;
     using QuaneVik.Models;
     using QuaneVik.Models.AgentDetails;
     using QuaneVik.Models.RenderingEngineLauncher;
     using QuaneVik.Models.SessionDetails;
     using QuaneVik.Resources;
     using QuaneVik.Services;
-    using QuaneVik.Services.Agent;
     using QuaneVik.Services.HttpClient;
     using QuaneVik.Services.Navigation;
     using QuaneVik.Services.NativeMethods;
     using QuaneVik.Services.Notifications;
     using QuaneVik.Services.PerformanceTracker;
     using QuaneVik.Services.Thread;
-    using static QuaneVik.Helpers.FeatureHelpers.RemoteAudioHelper;
 
     /// <summary>
     /// Class used to bind the data accordingly which is required in the XAML UI.

@@ -1,15 +1,9 @@
-using CSharpUtils.Constants;
 using CSharpUtils.CrashHandlerUtil;
-using CSharpUtils.Interfaces;
 using CSharpUtils.JsonUtils;
-using CSharpUtils.ProcessUtils;
-using CSharpUtils.Utils.Key;
 using CSharpUtils.WebSocketUtils;
 using CSharpUtils.WebSocketUtils.ProtocolHandlers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using ViewerControlLibrary.Network;
-using ViewerControlLibrary.WBUtils;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -26,21 +20,11 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
 using QuaneVik.Dialogs;
-using QuaneVik.Enums;
 using QuaneVik.Models.FeatureDetails;
-using QuaneVik.Models.Gestures;
-using QuaneVik.Models.InMeetingChat;
-using QuaneVik.Models.KeyMapping;
-using QuaneVik.Models.ProcessDetails;
-using QuaneVik.Models.Recording;
-using QuaneVik.Models.ScriptSender;
 using QuaneVik.Models.SessionDetails;
 using QuaneVik.Resources;
 using QuaneVik.Services;
 using QuaneVik.Services.FileTransfer;
-using QuaneVik.Services.FrequentRemoteAssist;
-using QuaneVik.Services.KeyMapping;
-using QuaneVik.Services.ScriptSender;
 using Logger = CSharpUtils.Logger;
 
 namespace QuaneVik.ViewModels

@@ -3,22 +3,14 @@ using System.Threading.Tasks;
 using System.Windows;
 using CSharpUtils.CrashHandlerUtil;
 using Newtonsoft.Json.Linq;
-using QuaneVik.DataModels.Native;
-using QuaneVik.Enums;
 using QuaneVik.Services.HttpClient;
 using QuaneVik.Services.Thread;
 using APIType = QuaneVik.Services.HttpClient.APIType;
 using ContentType = QuaneVik.Services.HttpClient.ContentType;
 using HttpMethodType = QuaneVik.Services.HttpClient.HttpMethodType;
 using CSharpUtils.Logger;
-using CSharpUtils.WebClient;
 using CSharpUtils.WebSocketUtils;
 using CSharpUtils.WebSocketUtils.ProtocolHandlers;
-using QuaneVik.Events;
-using QuaneVik.Services.ApplicationSettingsManager;
-using QuaneVik.Services.Threads;
-using ICloseableHost = QuaneVik.Services.NavigationServices.ICloseableHost;
-using NotificationManager = CSharpUtils.WindowUtils.NotificationManager;
 
 namespace QuaneVik.ViewModels
 {

@@ -8,7 +8,6 @@ using QuaneVik.Models.AgentDetails;
 using QuaneVik.Models.FeatureDetails;
 using QuaneVik.Models.RenderingEngineLauncher;
 using QuaneVik.Models.SessionDetails;
-using QuaneVik.Models.QuaneVikOptionDetails;
 using QuaneVik.Resources;
 using QuaneVik.Services.Communication;
 using QuaneVik.Services.Thread;

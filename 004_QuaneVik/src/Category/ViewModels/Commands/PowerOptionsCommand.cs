@@ -2,21 +2,14 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Threading.Tasks;
-using ViewerControlLibrary.Controls;
 using QuaneVik.Services;
 using QuaneVik.Dialogs;
-using QuaneVik.Helpers;
-using QuaneVik.Helpers.UsageMetrics;
-using QuaneVik.Helpers.RemoteControlViewHelper;
 using QuaneVik.Resources;
 using QuaneVik.Services.Notifications;
-using QuaneVik.Models.PatchManager;
 using QuaneVik.Models.FeatureDetails;
-using QuaneVik.Models.AppManager.ConfigManager;
 using QuaneVik.Models.PermissionsManager;
 using CSharpUtils.Logger;
 using CSharpUtils.CrashHandlerUtil;
-using CSharpUtils.DataConnectors.DataModel;
 using CSharpUtils.WebSocketUtils.ProtocolHandlers;
 
 namespace QuaneVik.ViewModels.Commands

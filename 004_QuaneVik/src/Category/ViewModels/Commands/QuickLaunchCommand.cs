@@ -1,14 +1,10 @@
 using System;
-using QuaneVik.Helpers;
-using QuaneVik.Helpers.UsageMetrics;
-using QuaneVik.Models.CommonFunctions;
 using QuaneVik.Models.FeatureDetails;
 using QuaneVik.Resources;
 using QuaneVik.Services;
 using QuaneVik.Services.Notifications;
 using CSharpUtils.Logger;
 using CSharpUtils.CrashHandlerUtil;
-using CSharpUtils.DataConnectors.DataModel;
 using CSharpUtils.WebSocketUtils.ProtocolHandlers;
 
 namespace QuaneVik.ViewModels.Commands

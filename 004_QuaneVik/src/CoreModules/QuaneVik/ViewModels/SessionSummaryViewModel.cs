@@ -1,4 +1,3 @@
-using CSharpUtils.ExtensionMethods;
 using CSharpUtils.Logger;
 using System;
 using System.Windows;

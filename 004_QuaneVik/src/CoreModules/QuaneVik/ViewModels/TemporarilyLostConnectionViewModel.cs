@@ -1,5 +1,4 @@
 using CSharpUtils.CrashHandlerUtil;
-using CSharpUtils.ExtensionMethods;
 using CSharpUtils.Logger;
 using System;
 using System.Windows;

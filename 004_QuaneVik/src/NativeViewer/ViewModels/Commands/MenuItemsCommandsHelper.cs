@@ -1,18 +1,9 @@
-using CSharpFunctionalExtensions;
 using CSharpUtils.CrashHandlerUtil;
 using CSharpUtils.Logger;
 using QuaneVik.Models.FeatureDetails;
-using QuaneVik.Models.NetworkStatisticsDetails.EventArgs;
-using QuaneVik.Models.NetworkStatisticsDetails.Messages;
 using QuaneVik.Models.PermissionsManager;
-using QuaneVik.Models.RemoteInputDetails;
-using QuaneVik.Models.RemotePrintDetails;
-using QuaneVik.Services.Http;
 using QuaneVik.Services.Thread;
 using QuaneVik.Dialogs;
-using QuaneVik.Updater;
-using QuaneVik.ViewModels.CustomControls.ActionControl;
-using QuaneVik.ViewModels.GridModel;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Diagnostics;
@@ -20,7 +11,6 @@ using System.Net.Http;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
-using Utilities.Extensions;
 
 namespace QuaneVik.ViewModels.Commands
 {

@@ -1,9 +1,6 @@
 using CSharpUtils.CrashHandlerUtil;
 using CSharpUtils.WebSocketUtils.ProtocolHandlers;
-using CSharpUtils.WebSocketUtils.Services;
 using QuaneVik.Models.PermissionsManager;
-using QuaneVik.Models.RenderingEngine;
-using QuaneVik.Models.SequenceHandler;
 using QuaneVik.Models.SessionDetails;
 using QuaneVik.ViewModels;
 using QuaneVik.Services;

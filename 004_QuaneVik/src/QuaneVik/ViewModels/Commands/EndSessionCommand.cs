@@ -5,7 +5,6 @@ using QuaneVik.Models.SessionDetails;
 using QuaneVik.Services.HttpClient;
 using QuaneVik.Services.Notifications;
 using CSharpUtils.Logger;
-using CSharpUtils.AnalyticsUtils;
 using CSharpUtils.WebSocketUtils.ProtocolHandlers;
 using QuaneVik.Resources;
 using System.Threading.Tasks;

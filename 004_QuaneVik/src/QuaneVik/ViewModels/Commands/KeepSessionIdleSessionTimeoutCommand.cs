@@ -5,12 +5,10 @@ using QuaneVik.Models.SessionDetails;
 using QuaneVik.Services.HttpClient;
 using QuaneVik.Services.Notifications;
 using CSharpUtils.Logger;
-using CSharpUtils.AnalyticsUtils;
 using CSharpUtils.WebSocketUtils.ProtocolHandlers;
 using QuaneVik.Resources;
 using System.Threading.Tasks;
 using CSharpUtils.CrashHandlerUtil;
-using QuaneVik.Controllers.SharedPanel.ViewerSessionSharedPanelTabController;
 
 namespace QuaneVik.ViewModels.Commands
 {

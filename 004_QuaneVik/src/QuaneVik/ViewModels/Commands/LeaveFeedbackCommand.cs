@@ -6,7 +6,6 @@ using QuaneVik.Services.HttpClient;
 using QuaneVik.Dialogs;
 using System.Linq;
 using CSharpUtils.Logger;
-using CSharpUtils.AnalyticsUtils;
 using System.Threading.Tasks;
 using CSharpUtils.CrashHandlerUtil;
 

@@ -1,5 +1,4 @@
 using CSharpUtils.CrashHandlerUtil;
-using CSharpUtils.DataValidators;
 using CSharpUtils.Logger;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,4 +1,3 @@
-using CSharpUtils.AnalyticsUtils;
 using CSharpUtils.CrashHandlerUtil;
 using CSharpUtils.Logger;
 using System;

@@ -12,7 +12,6 @@ using QuaneVik.Resources;
 using System.Linq.Expressions;
 using System.Threading;
 using System.Collections.Concurrent;
-using QuaneVik.Services.Communication.Processor;
 
 namespace QuaneVik.Models.ProtocolHandlers
 {
