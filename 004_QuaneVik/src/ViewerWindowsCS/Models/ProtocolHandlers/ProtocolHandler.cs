@@ -13,11 +13,12 @@ using System.Linq.Expressions;
 using System.Threading;
 using System.Collections.Concurrent;
 
-namespace QuaneVik.Models.ProtocolHandlers
+namespace CSharpUtils.WebSocketUtils.ProtocolHandlers
 {
     public sealed class ProtocolHandler : ProtocolProcessor
     {
-        public WebSocketHandler WebSocketHandler { get; }
+        public WebSocketHandler.WebSocketHandler WebSocketHandler { get; }
+        public event Action<List<byte>> HandleBinaryProtocol;
         public event Action<List<byte>> HandleFileZB;
         public event Action<List<byte>> HandleClipboardZB;
         public event Action ImageAccessGranted;
@@ -28,17 +29,19 @@ namespace QuaneVik.Models.ProtocolHandlers
         private ProtocolQueues ProtocolQueues { get; } = ProtocolQueues.Instance;
 
         private List<Task> RunningTasks { get; } = new List<Task>();
-        public ProtocolHandler(WebSocketHandler WebSocketHandler)
+        public ProtocolHandler(WebSocketHandler.WebSocketHandler WebSocketHandler)
         {
             try
             {
                 this.WebSocketHandler = WebSocketHandler;
+                // Queues and their tasks start with every connection, before the connected handlers send on it
+                this.WebSocketHandler.WebSocketConnected += StartProtocolHandler;
 
                 RegisterHandlers();
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
@@ -46,18 +49,11 @@ namespace QuaneVik.Models.ProtocolHandlers
         {
             try
             {
-                RegisterToProtocol(ProtocolDefinitions.CMD_DIFFCONN, this);
-                RegisterToProtocol(ProtocolDefinitions.CMD_SWITCHGW, this);
-                RegisterToProtocol(ProtocolDefinitions.INIT_SUCCEEDED, this);
-                RegisterToProtocol(ProtocolDefinitions.INIT_DISCONNECTED, this);
-                RegisterToProtocol(ProtocolDefinitions.ATT_CHECK_GW, this);
-                RegisterToProtocol(ProtocolDefinitions.CMD_PINGGW, this);
                 RegisterToProtocol(ProtocolDefinitions.ATT_STOP, this);
-                RegisterToProtocol(ProtocolDefinitions.INIT_INVALID, this);
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
@@ -85,7 +81,7 @@ namespace QuaneVik.Models.ProtocolHandlers
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
@@ -106,14 +102,14 @@ namespace QuaneVik.Models.ProtocolHandlers
 
                             if (string.IsNullOrWhiteSpace(StringProtocol.Message))
                             {
-                                Logger.Instance?.Error($"Received invalid command (or) protocol.");
+                                Logger.Logger.Instance?.Error($"Received invalid command (or) protocol.");
                                 continue;
                             }
 
                             if (StringProtocol.Message.StartsWith(ProtocolDefinitions.INIT_SUCCEEDED))
                             {
                                 HandleProtocol(StringProtocol.Message, StringProtocol.Message);
-                                Logger.Instance?.Info($"Initial Gateway response received.");
+                                Logger.Logger.Instance?.Info($"Initial Gateway response received.");
                                 continue;
                             }
                             else if (StringProtocol.Message.StartsWith(ProtocolDefinitions.CMD_RES) ||
@@ -123,7 +119,7 @@ namespace QuaneVik.Models.ProtocolHandlers
                                 if (ProtocolQueues.ReadyForOperation)
                                 {
                                     if (StringProtocol.Message.StartsWith(ProtocolDefinitions.FWD_CLEAR_CACHE))
-                                        Logger.Instance?.Info($"Clear cache received.");
+                                        Logger.Logger.Instance?.Info($"Clear cache received.");
                                     ProtocolQueues.ImageProcessingQueue.Add(Protocol);
                                 }
                             }
@@ -133,7 +129,7 @@ namespace QuaneVik.Models.ProtocolHandlers
                         else if (Protocol.Type == WebSocketMessageType.Binary)
                         {
                             var BinaryProtocol = (BinaryProtocol)Protocol;
-                            _ = ProcessZB(BinaryProtocol.Message);
+                            HandleBinaryProtocol?.Invoke(BinaryProtocol.Message);
                         }
 
                         await Task.Delay(0, CancelToken);
@@ -144,7 +140,7 @@ namespace QuaneVik.Models.ProtocolHandlers
                     }
                     catch (Exception ex)
                     {
-                        CrashHandlerUtil.Instance?.HandleCrash(ex);
+                        CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
                     }
                 }
             }
@@ -153,7 +149,7 @@ namespace QuaneVik.Models.ProtocolHandlers
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
         private async Task StartProcessingProtocolToAgent(CancellationToken CancelToken)
@@ -183,7 +179,7 @@ namespace QuaneVik.Models.ProtocolHandlers
                     }
                     catch (Exception ex)
                     {
-                        CrashHandlerUtil.Instance?.HandleCrash(ex);
+                        CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
                     }
                 }
             }
@@ -192,7 +188,7 @@ namespace QuaneVik.Models.ProtocolHandlers
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
         private async Task StartProcessingInputEventsToAgent(CancellationToken CancelToken)
@@ -215,7 +211,7 @@ namespace QuaneVik.Models.ProtocolHandlers
                     }
                     catch (Exception ex)
                     {
-                        CrashHandlerUtil.Instance?.HandleCrash(ex);
+                        CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
                     }
                 }
             }
@@ -224,7 +220,7 @@ namespace QuaneVik.Models.ProtocolHandlers
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
@@ -248,7 +244,7 @@ namespace QuaneVik.Models.ProtocolHandlers
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
@@ -278,7 +274,7 @@ namespace QuaneVik.Models.ProtocolHandlers
                         }
                         else
                         {
-                            Logger.Instance?.Error($"Unhandled ZB header {AsciiData}");
+                            Logger.Logger.Instance?.Error($"Unhandled ZB header {AsciiData}");
                         }
                         break;
                     }
@@ -288,7 +284,7 @@ namespace QuaneVik.Models.ProtocolHandlers
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
@@ -303,7 +299,7 @@ namespace QuaneVik.Models.ProtocolHandlers
             }
             catch (Exception ex)
             {
-                Logger.Instance?.Fatal($"Fatal Error: {ex.StackTrace}\nErrorMessage: {ex.Message}");
+                Logger.Logger.Instance?.Fatal($"Fatal Error: {ex.StackTrace}\nErrorMessage: {ex.Message}");
             }
         }
 
@@ -328,7 +324,7 @@ namespace QuaneVik.Models.ProtocolHandlers
             }
             catch (Exception ex)
             {
-                Logger.Instance?.Fatal($"Fatal Error: {ex.StackTrace}\nErrorMessage: {ex.Message}");
+                Logger.Logger.Instance?.Fatal($"Fatal Error: {ex.StackTrace}\nErrorMessage: {ex.Message}");
             }
         }
 
@@ -360,10 +356,10 @@ namespace QuaneVik.Models.ProtocolHandlers
                 }
 
                 else if (Protocol.StartsWith(ProtocolDefinitions.ATT_CHECK_GW))
-                    ProtocolTransmitter.SendProtocolToGateway(ProtocolDefinitions.ATT_RSP_OK);
+                    SendProtocolToGateway(ProtocolDefinitions.ATT_RSP_OK);
 
                 else if (Protocol.StartsWith(ProtocolDefinitions.CMD_PINGGW))
-                    ProtocolTransmitter.SendProtocolToGateway(Protocol);
+                    SendProtocolToGateway(Protocol);
 
                 else if (Protocol.Contains(ProtocolDefinitions.INIT_INVALID) && !Protocol.StartsWith(ProtocolDefinitions.CMD_INVALID_PROTOCOL))
                     WebSocketHandler.IsSessionActive = false;
@@ -382,8 +378,8 @@ namespace QuaneVik.Models.ProtocolHandlers
             }
             catch (Exception ex)
             {
-                Logger.Instance?.Fatal($"Fatal Error: {ex.StackTrace}\nErrorMessage: {ex.Message}");
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
+                Logger.Logger.Instance?.Fatal($"Fatal Error: {ex.StackTrace}\nErrorMessage: {ex.Message}");
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
 
             return false;
@@ -400,12 +396,12 @@ namespace QuaneVik.Models.ProtocolHandlers
                     return;
 
                 if (!ProcessRegisteredProtocol(Protocol))
-                    Logger.Instance?.Info($"Unhandled protocol: \n{Protocol}\n");
+                    Logger.Logger.Instance?.Info($"Unhandled protocol: \n{Protocol}\n");
             }
             catch (Exception ex)
             {
-                Logger.Instance?.Fatal($"Fatal Error: {ex.StackTrace}\nErrorMessage: {ex.Message}");
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
+                Logger.Logger.Instance?.Fatal($"Fatal Error: {ex.StackTrace}\nErrorMessage: {ex.Message}");
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
@@ -424,7 +420,7 @@ namespace QuaneVik.Models.ProtocolHandlers
             }
             catch (Exception ex)
             {
-                Logger.Instance?.Fatal($"Fatal Error: {ex.StackTrace}\nErrorMessage: {ex.Message}");
+                Logger.Logger.Instance?.Fatal($"Fatal Error: {ex.StackTrace}\nErrorMessage: {ex.Message}");
             }
         }
 
@@ -444,7 +440,61 @@ namespace QuaneVik.Models.ProtocolHandlers
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+            }
+        }
+
+        /// <summary>
+        /// Queues a text protocol to be sent to the gateway (sent in order by the dispatcher task).
+        /// </summary>
+        public static async Task SendProtocolToGateway(string Protocol)
+        {
+            try
+            {
+                if (ProtocolQueues.Instance.ReadyForOperation)
+                    ProtocolQueues.Instance.DispatcherQueue.Add(new StringProtocol(Protocol, WebSocketMessageType.Text));
+
+                await Task.Delay(0);
+            }
+            catch (Exception ex)
+            {
+                Logger.Logger.Instance?.Fatal($"Fatal Error: {ex.StackTrace}\nErrorMessage: {ex.Message}");
+            }
+        }
+
+        /// <summary>
+        /// Queues a binary protocol (ZB) to be sent to the gateway.
+        /// </summary>
+        public static async Task SendBinaryProtocolToGateway(List<byte> Protocol)
+        {
+            try
+            {
+                if (ProtocolQueues.Instance.ReadyForOperation)
+                    ProtocolQueues.Instance.DispatcherQueue.Add(new BinaryProtocol(Protocol, WebSocketMessageType.Binary));
+
+                await Task.Delay(0);
+            }
+            catch (Exception ex)
+            {
+                Logger.Logger.Instance?.Fatal($"Fatal Error: {ex.StackTrace}\nErrorMessage: {ex.Message}");
+            }
+        }
+
+        public void UnSubscribeEvents()
+        {
+            try
+            {
+                WebSocketHandler.WebSocketConnected -= StartProtocolHandler;
+                WebSocketHandler.HandleWebSocketMessages -= WebSocketHandler_HandleWebSocketMessages;
+                HandleBinaryProtocol = null;
+                HandleFileZB = null;
+                HandleClipboardZB = null;
+                ImageAccessGranted = null;
+                GatewayInitResponseReceived = null;
+            }
+            catch (Exception ex)
+            {
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
     }

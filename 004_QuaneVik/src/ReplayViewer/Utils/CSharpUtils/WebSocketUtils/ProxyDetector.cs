@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Threading.Tasks;
 using CSharpUtils.Logger;
 
 namespace CSharpUtils.WebSocketUtils.ProxyDetector
@@ -66,11 +67,13 @@ namespace CSharpUtils.WebSocketUtils.ProxyDetector
     public class ProxyDetector
     {
         public ProxySettings ProxySettings { get; private set; }
+        private string WebServer { get; set; }
 
         public void DetectProxy(string WebServer)
         {
             try
             {
+                this.WebServer = WebServer;
                 IWebProxy Proxy = WebRequest.GetSystemWebProxy();
 
                 if (Proxy != null)
@@ -115,6 +118,15 @@ namespace CSharpUtils.WebSocketUtils.ProxyDetector
             {
                 Logger.Logger.Instance?.Fatal($"Fatal Error: {Ex.StackTrace}\nErrorMessage: {Ex.Message}");
             }
+        }
+
+        /// <summary>
+        /// Detects the system proxy again for the web server of the last detection.
+        /// </summary>
+        public async Task<ProxySettings> GetSystemProxyAsync()
+        {
+            await Task.Run(() => DetectProxy(WebServer));
+            return ProxySettings;
         }
     }
 }

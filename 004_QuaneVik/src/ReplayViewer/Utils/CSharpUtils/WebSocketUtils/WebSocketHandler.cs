@@ -21,6 +21,7 @@ namespace CSharpUtils.WebSocketUtils.WebSocketHandler
         private CancellationToken CancelToken;
         private Uri SocketURL { get; set; }
         private ClientWebSocket ClientWebSocket { get; set; }
+        public ClientWebSocket WebSocketClient => ClientWebSocket;
         private ProxySettings ProxySettings { get; set; }
         private int TimeDelayBetweenRetriesInMilliSeconds = 1000;
         public string GatewayName { get; set; }
@@ -287,6 +288,15 @@ namespace CSharpUtils.WebSocketUtils.WebSocketHandler
             }
         }
 
+        /// <summary>
+        /// Receives messages on the given web socket (the handler's current one) until it closes.
+        /// </summary>
+        public async Task WebSocketMessageReceiver(ClientWebSocket WebSocketClient)
+        {
+            if (WebSocketClient == ClientWebSocket)
+                await ReceiveMessagesFromWebSocket(CancelToken);
+        }
+
         private void HandleSocketClosedWithoutCloseHandshake()
         {
             try
@@ -298,6 +308,14 @@ namespace CSharpUtils.WebSocketUtils.WebSocketHandler
             {
                 Logger.Logger.Instance?.Fatal($"Fatal Error: {Ex.StackTrace}\nErrorMessage: {Ex.Message}");
             }
+        }
+
+        public void UnSubscribeEvents()
+        {
+            WebSocketConnected = null;
+            HandleWebSocketMessages = null;
+            UpdateProxySettings = null;
+            RetryWithAlternateGateway = null;
         }
 
         public void CloseWebSocket()

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using CSharpUtils.Logger;
 using CSharpUtils.CrashHandlerUtil;
 
-namespace QuaneVik.Models.ProtocolHandlers
+namespace CSharpUtils.WebSocketUtils.ProtocolHandlers
 {
     public class ProtocolProcessor : IProtocolHandler, IDisposable
     {
@@ -13,7 +13,7 @@ namespace QuaneVik.Models.ProtocolHandlers
         
         public ProtocolProcessor() { }
         
-        public bool RegisterToProtocol(string Protocol, IProtocolHandler Handler)
+        public bool RegisterToProtocol(string Protocol, IProtocolConsumer Handler)
         {
             ProtocolProcessor protocolProcessor = null;
             try
@@ -49,7 +49,7 @@ namespace QuaneVik.Models.ProtocolHandlers
             catch (Exception ex)
             {
                 protocolProcessor?.Dispose();
-                Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\nErrorMessage: " + ex.Message, "RegisterToProtocol", 63);
+                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\nErrorMessage: " + ex.Message, "RegisterToProtocol", 63);
             }
             return false;
         }
@@ -62,8 +62,8 @@ namespace QuaneVik.Models.ProtocolHandlers
             }
             catch (Exception ex)
             {
-                Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\nErrorMessage: " + ex.Message, "HandleProtocol", 79);
-                CrashHandlerUtil.Instance?.HandleCrash(ex, true);
+                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\nErrorMessage: " + ex.Message, "HandleProtocol", 79);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex, true);
             }
         }
         
@@ -87,7 +87,7 @@ namespace QuaneVik.Models.ProtocolHandlers
             }
             catch (Exception ex)
             {
-                Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\nErrorMessage: " + ex.Message, "Dispose", 107);
+                Logger.Logger.Instance?.Fatal("Fatal Error: " + ex.StackTrace + "\nErrorMessage: " + ex.Message, "Dispose", 107);
             }
         }
         
