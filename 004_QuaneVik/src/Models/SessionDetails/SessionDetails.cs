@@ -102,6 +102,11 @@ namespace QuaneVik.Models.SessionDetails
 
         public bool IsDemoOptionEnabled { get; set; }
 
+        /// <summary>
+        /// Feature tracking goes to the monitoring API of the web server (-ms).
+        /// </summary>
+        public bool IsMonitoringServerEnabled => !string.IsNullOrEmpty(WebServer);
+
         public SessionDetails(StartupEventArgs e, IProtocolHandler ProtocolHandler)
         {
             try
@@ -275,6 +280,24 @@ namespace QuaneVik.Models.SessionDetails
             {
                 Logger.Instance?.Fatal("Fatal Error: " + e.StackTrace + "\nErrorMessage: " + e.Message);
             }
+        }
+
+        /// <summary>
+        /// Asks the agent for its auto logon public key, against which the admin credentials are encrypted.
+        /// </summary>
+        public void RequestAuthChallenge()
+        {
+            RequestAutoLogonPublicKey();
+        }
+
+        /// <summary>
+        /// Forms the START_TIME init line of this session (0 while sharing has not started), handed to the protocol consumers
+        /// on every (re)connection so that the session timer keeps the time sharing started.
+        /// </summary>
+        public string FormRemoteControlInitProtocol()
+        {
+            long StartTimeMilliseconds = SharingStartedTime == DateTime.MinValue ? 0 : new DateTimeOffset(SharingStartedTime).ToUnixTimeMilliseconds();
+            return $"{ProtocolDefinitions.INIT_START_TIME} {StartTimeMilliseconds}";
         }
 
         private void ParseAutoLogonPublicKey(string AutoLogonResponse)

@@ -23,6 +23,11 @@ namespace QuaneVik.Models
         public bool IsSearchBoxFocused { get; set; }
         public bool IsChatBoxFocused { get; set; }
 
+        /// <summary>
+        /// True while the session is being set up (loading splash, customer invite): notifications move the user to the streamer.
+        /// </summary>
+        public bool InSessionInitializationView { get; set; }
+
         public QuaneVikStates()
         {
             try
@@ -30,6 +35,7 @@ namespace QuaneVik.Models
                 FullScreenModeActive = false;
                 IsSearchBoxFocused = false;
                 IsChatBoxFocused = false;
+                InSessionInitializationView = true;
                 Logger.Instance?.Debug("QuaneVikStates initialized successfully");
             }
             catch (Exception e)

@@ -106,47 +106,6 @@ namespace QuaneVik.ViewModels
         }
 
         /// <summary>
-        /// Event raised when the Binary status protocol response has been received from gateway.
-        /// </summary>
-        /// <param name="ZBProtocol">The code representing the ZBProtocol received.</param>
-        private async void ProtocolHandler_HandleBinaryProtocol(List<byte> ZBProtocol)
-        {
-            if (ZBProtocol == null || ZBProtocol.Count < 11)
-            {
-                return;
-            }
-
-            var BytesToProcess = new List<byte>();
-            BytesToProcess.AddRange(ZBProtocol);
-
-            uint EncWidth = BitConverter.ToUInt32(BytesToProcess.GetRange(1, 4).ToArray(), 0);
-            uint EncHeight = BitConverter.ToUInt32(BytesToProcess.GetRange(5, 4).ToArray(), 0);
-            uint q = BytesToProcess[9];
-            uint qdc = BytesToProcess[10];
-            byte[] StatusBytes = BytesToProcess.GetRange(11, BytesToProcess.Count - 11).ToArray();
-
-            Dispatcher.CurrentDispatcher.Invoke(() => this.SessionDetails.SetRDPNetworkInfo(EncWidth, EncHeight, qdc));
-
-            if (StatusBytes.Length == 0)
-            {
-                return;
-            }
-
-            RDPNetworkStatus Status = RDPNetworkStatus.Normal;
-            if ((int)StatusBytes[0] == (int)RDPNetworkStatus.Weak)
-            {
-                Status = RDPNetworkStatus.Weak;
-            }
-
-            if ((int)StatusBytes[0] == (int)RDPNetworkStatus.Good)
-            {
-                Status = RDPNetworkStatus.Good;
-            }
-
-            Dispatcher.CurrentDispatcher.Invoke(() => this.SessionDetails.SetRDPNetworkQuality(Status));
-        }
-
-        /// <summary>
         /// Register for non-binary status protocol responses that needs to parsed and sent to WebSocket Gateway.
         /// </summary>
         private void RegisterHandlers()
@@ -294,15 +253,9 @@ namespace QuaneVik.ViewModels
                     {
                         string CloseReason = ProtocolTokens[3];
 
-                        if (CloseReason.Equals(ProtocolDefinitions.CMD_CUSTOMER_CLOSED))
+                        if (new[] { ProtocolDefinitions.CMD_CUST_CLOSED, ProtocolDefinitions.CMD_SESSION_TIMEOUT, ProtocolDefinitions.CMD_REBOOT, ProtocolDefinitions.CMD_LOGOUT, ProtocolDefinitions.CMD_LOGON, ProtocolDefinitions.CMD_TECH_REBOOT }.Contains(CloseReason))
                         {
-                            DelegateThread.PerformAsUIThread(() => this.HandleAgentLeft());
-                            return;
-                        }
-
-                        if (CloseReason.Equals(ProtocolDefinitions.CMD_SESSION_TIMEOUT))
-                        {
-                            DelegateThread.PerformAsUIThread(() => this.HandleSessionTimedOut());
+                            DelegateThread.PerformAsUIThread(() => this.HandleZGProtocol(CloseReason));
                             return;
                         }
 
@@ -330,7 +283,7 @@ namespace QuaneVik.ViewModels
                     {
                         DelegateThread.PerformAsUIThread(() => this.HandleSharingStatusDeclined());
                     }
-                    else if (this.AgentDetails.SharingStatus == Models.AgentDetails.SharingStatus.SharingWaiting)
+                    else if (this.AgentDetails.SharingStatus == Models.AgentDetails.SharingStatus.WaitingForConfirmation)
                     {
                         DelegateThread.PerformAsUIThread(() => this.HandleSharingStatusWaitingForConfirmation());
                     }
@@ -394,6 +347,7 @@ namespace QuaneVik.ViewModels
         private async void NetworkUtils_BackOnline()
         {
             this.PerformanceTracker.NetworkUnavailableEnd = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            this.NetworkChanged_NetworkAvailable();
             await this.WebSocketHandler.WebSocketMessageReceiver(this.WebSocketHandler.WebSocketClient);
         }
 
@@ -418,6 +372,7 @@ namespace QuaneVik.ViewModels
         private async void NetworkUtils_NetworkNotAvailable()
         {
             this.PerformanceTracker.NetworkUnavailableStart = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+            this.NetworkChanged_NetworkNotAvailable();
             await ProxyDetector.GetSystemProxyAsync();
         }
 
@@ -591,21 +546,6 @@ namespace QuaneVik.ViewModels
 
                 CSharpUtils.CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
-        }
-
-        private async void NavigationStore_CurrentViewModelChanged()
-        {
-            await Task.Run(() =>
-            {
-                try
-                {
-                    this.OnPropertyChanged(nameof(this.CurrentViewModel));
-                }
-                catch (Exception ex)
-                {
-                    CSharpUtils.CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
-                }
-            });
         }
     }
 }

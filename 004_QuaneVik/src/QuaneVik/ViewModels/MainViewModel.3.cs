@@ -24,7 +24,6 @@ using QuaneVik.Models.FeatureDetails;
 using QuaneVik.Models.SessionDetails;
 using QuaneVik.Resources;
 using QuaneVik.Services;
-using QuaneVik.Services.FileTransfer;
 using Logger = CSharpUtils.Logger;
 
 namespace QuaneVik.ViewModels
@@ -223,15 +222,6 @@ namespace QuaneVik.ViewModels
         #endregion
 
         #region Event handlers
-        private async void ProtocolHandler_HandleFrameMonitoringProtocol(JObject JSON)
-        {
-            IsIdleSessionTimedOut = true;
-            if (Application.Current.Windows.OfType<IdleSessionTimeoutConfirmation>().Any())
-            {
-                Application.Current.Windows.OfType<IdleSessionTimeoutConfirmation>().FirstOrDefault()?.KillDialog();
-            }
-        }
-
         /// <summary>
         /// On user frame event, reports monitoring data
         /// </summary>
@@ -270,7 +260,7 @@ namespace QuaneVik.ViewModels
         }
         #endregion
 
-        private async void ProtocolHandler_HandleRELaunchProtocol(string ProcessName, int ProcessID)
+        private async void CrashHandlerUtil_RelaunchAckRequested(int ProcessID, string ProcessName)
         {
             await Task.Delay(0);
             try
@@ -291,7 +281,7 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async void ProtocolHandler_HandleREInitProtocol(string ProcessName, int ProcessID)
+        private async void CrashHandlerUtil_ProcessRelaunched(int ProcessID, string ProcessName)
         {
             try
             {

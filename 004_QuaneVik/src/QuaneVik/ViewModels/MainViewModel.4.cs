@@ -26,7 +26,7 @@ namespace QuaneVik.ViewModels
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(exception: ex, isSendServerLog: true);
+                CrashHandlerUtil.Instance?.HandleCrash(Exception: ex, SendCrashReport: true);
             }
         }
 
@@ -39,7 +39,7 @@ namespace QuaneVik.ViewModels
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(exception: ex, isSendServerLog: true);
+                CrashHandlerUtil.Instance?.HandleCrash(Exception: ex, SendCrashReport: true);
             }
         }
 
@@ -52,7 +52,7 @@ namespace QuaneVik.ViewModels
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(exception: ex, isSendServerLog: true);
+                CrashHandlerUtil.Instance?.HandleCrash(Exception: ex, SendCrashReport: true);
             }
         }
 
@@ -62,8 +62,8 @@ namespace QuaneVik.ViewModels
             {
                 await Task.Delay(0);
                 this.HttpClientService.MakeHttpRequestForNonFileContentType(
-                    apiType: APIType.AgentLocation, apiEndPointParameters: null, payloadDictionary: null, contentType: ContentType.PlainText,
-                    httpMethodType: HttpMethodType.Get, httpResponseCode: out int responseCode, httpResponseBody: out string responseBody);
+                    APIType: APIType.AgentLocation, QueryParamsDictionary: null, SerializedBody: null, ContentType: ContentType.PlainText,
+                    HttpMethodType: HttpMethodType.Get, RequestStatusCode: out int responseCode, RequestResponse: out string responseBody);
                 if (responseCode == 200)
                 {
                     JObject jsonObj = JObject.Parse(json: responseBody);
@@ -87,12 +87,12 @@ namespace QuaneVik.ViewModels
                     }
                 }
                 else
-                    Logger.Instance?.Error(message: "Get agent location api failed",
-                        member: nameof(GetAgentLocationRoutine), line: 2299);
+                    Logger.Instance?.Error(Message: "Get agent location api failed",
+                        CallerMemberName: nameof(GetAgentLocationRoutine), CallerLineNumber: 2299);
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(exception: ex, isSendServerLog: true);
+                CrashHandlerUtil.Instance?.HandleCrash(Exception: ex, SendCrashReport: true);
             }
         }
         
@@ -103,8 +103,6 @@ namespace QuaneVik.ViewModels
         {
             await this.UnsubscribeAllEventsRoutine();
             await CloseOtherWindowsRoutine();
-            GlobalThreadManager.Instance.TerminateAllThreads();
-            MainApplicationManager.Instance.ExitApplication(exitCode: ApplicationExitCode.Success, displayMessageBox: false);
         }
 
         private async Task UnsubscribeAllEventsRoutine()
@@ -116,7 +114,7 @@ namespace QuaneVik.ViewModels
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(exception: ex, isSendServerLog: true);
+                CrashHandlerUtil.Instance?.HandleCrash(Exception: ex, SendCrashReport: true);
             }
         }
 
@@ -125,7 +123,7 @@ namespace QuaneVik.ViewModels
             try
             {
                 await Task.Delay(0);
-                DelegateThread.PerformAsUIThread(operation: () =>
+                DelegateThread.PerformAsUIThread(InvokedAction: () =>
                 {
                     foreach (Window item in Application.Current.Windows)
                     {
@@ -138,11 +136,11 @@ namespace QuaneVik.ViewModels
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(exception: ex, isSendServerLog: true);
+                CrashHandlerUtil.Instance?.HandleCrash(Exception: ex, SendCrashReport: true);
             }
         }
         
-        public async Task CustomerDurationTimerExceededEventHandler(int maxTimeInMinutes, bool isForCustomer)
+        public async Task CustomerJoinDurationTimerExceeded()
         {
             try
             {
@@ -151,7 +149,7 @@ namespace QuaneVik.ViewModels
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(exception: ex, isSendServerLog: true);
+                CrashHandlerUtil.Instance?.HandleCrash(Exception: ex, SendCrashReport: true);
             }
         }
     }

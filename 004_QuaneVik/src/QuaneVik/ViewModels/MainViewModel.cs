@@ -65,11 +65,12 @@ namespace QuaneVik.ViewModels
         public event Action<List<byte>> HandleFileZB;
         public event Action<List<byte>> HandleClipboardZB;
         public event Action<List<byte>> HandleImageZB;
+        public event Action<string> HandleTextProtocol;
         #endregion
 
         #region Private variables
-        private const string PerformanceTrackingTableName = "NATIVE_VIEWER_PERFORMANCE_TRACKING";
-        private const string FeatureTrackingTableName = "NATIVE_VIEWER_FEATURE_TRACKING";
+        internal const string PerformanceTrackingTableName = "NATIVE_VIEWER_PERFORMANCE_TRACKING";
+        internal const string FeatureTrackingTableName = "NATIVE_VIEWER_FEATURE_TRACKING";
 
         private readonly DispatcherTimer SessionRecordingTimer;
         private TimeSpan SessionRecordingTimeSpan;
@@ -118,7 +119,7 @@ namespace QuaneVik.ViewModels
                 PerformanceTracker.SendMonitoringRequest += PerformanceTracker_SendMonitoringRequest;
 
                 // Tracking app startup time
-                PerformanceTracker.AppLaunchTime = Process.GetCurrentProcess().StartTime.Millisecond;
+                PerformanceTracker.AppLaunchTime = new DateTimeOffset(Process.GetCurrentProcess().StartTime).ToUnixTimeMilliseconds();
                 PerformanceTracker.StartTrackingProcess(Process.GetCurrentProcess().Id);
 
                 PerformanceTracker.SessionConfigAPIHitTime = (long)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
@@ -177,9 +178,9 @@ namespace QuaneVik.ViewModels
                 // Feature details helper
                 FeatureDetailsHelper = new FeatureDetailsHelper(this);
                 FeatureDetailsHelper.SessionRecordingDetails.UpdatedSessionProperties += SessionRecordingDetails_UpdatedSessionProperties;
-                FeatureDetailsHelper.ElevateToAdminModeDetails.LogonSuccess += ElevateToAdminModeDetails_LogonSuccess;
-                FeatureDetailsHelper.ElevateToAdminModeDetails.ServiceConfirmSuccess += ElevateToAdminModeDetails_ServiceConfirmSuccess;
-                FeatureDetailsHelper.ElevateToAdminModeDetails.ServiceConfirmFailure += ElevateToAdminModeDetails_ServiceConfirmFailure;
+                FeatureDetailsHelper.ElevateToAdminModeDetails.LogonSuccess += EscalateToAdminModeStatusViewOpenRequestedEventHandler;
+                FeatureDetailsHelper.ElevateToAdminModeDetails.ServiceConfirmSuccess += ElevateToAdminModeStatusViewCloseRequestedEventHandler;
+                FeatureDetailsHelper.ElevateToAdminModeDetails.ServiceConfirmFailure += CloseStartupStatusViewRequestedEventHandler;
 
                 // User permissions
                 UserPermissionHandler = new UserPermissionHandler(this.ProtocolHandler, this.SessionDetails, ServerProperties);
@@ -374,6 +375,7 @@ namespace QuaneVik.ViewModels
         #region Event handlers - View models
         private void NavigationStore_CurrentViewModelChanged()
         {
+            QuaneVikStates.InSessionInitializationView = CurrentViewModel is LoadingSplashViewModel || CurrentViewModel is CustomerInviteViewModel;
             OnPropertyChanged(nameof(CurrentViewModel));
         }
         #endregion
@@ -477,48 +479,6 @@ namespace QuaneVik.ViewModels
             {
                 CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
-        }
-
-        private async void CrashHandlerUtil_RelaunchAckRequested(int ProcessID, string ProcessName)
-        {
-            try
-            {
-
-                #region Deleting If Any Generated Screenshots
-                if (SessionDetails.CrashRelaunchedCount == 1)
-                {
-                    FileUpload.Instance?.DeleteFile(SessionDetails.SessionID, (int)UploadType.DP);
-                    FileUpload.Instance?.RemoveToFileUploadMap(SessionDetails.SessionID, (int)UploadType.DP);
-                }
-                else
-                {
-                    FileUpload.Instance?.DeleteFile(SessionDetails.SessionID, (int)UploadType.Snapshot);
-                    FileUpload.Instance?.RemoveToFileUploadMap(SessionDetails.SessionID, (int)UploadType.Snapshot);
-                }
-                #endregion
-
-                if (RenderingEngineHandle == IntPtr.Zero)
-                {
-                    RenderingEngineProcessHelper.SpawnProcess();
-                }
-                IsRERelaunched = true;
-                SessionDetails.ProcessID = ProcessID;
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private async void CrashHandlerUtil_ProcessRelaunched(int ProcessID, string ProcessName)
-        {
-            await Task.Delay(500);
-            if (RenderingEngineHandle == IntPtr.Zero)
-            {
-                RenderingEngineProcessHelper.SpawnProcess();
-            }
-            HandleRenderingEngineRelaunched();
-            Logger.Instance.Error($"Rendering Engine crashed and relaunched. Crash count : {SessionDetails.CrashRelaunchedCount}");
         }
 
         private void HandleRenderingEngineRelaunched()

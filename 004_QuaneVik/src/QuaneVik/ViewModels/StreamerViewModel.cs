@@ -289,7 +289,6 @@ namespace QuaneVik.ViewModels
 				if (IsCanvasActualSize)
 				{
 					ProtocolToSend = ProtocolDefinitions.FWD_VIEWER_RES + " 0 0 " + ClientId;
-					ProtocolHandler.SendProtocolToGateway(ProtocolDefinitions.FWD_VIEWER_RES + " 0 0 " + ClientId);
 				}
 				else
 				{
@@ -430,7 +429,7 @@ namespace QuaneVik.ViewModels
 		{
 			try
 			{
-				if (!RemoteControlDetails.CheckIfControlAvailable())
+				if (!RemoteControlDetails.CheckIfControlAvailable(false))
 				{
 					return;
 				}
@@ -460,7 +459,7 @@ namespace QuaneVik.ViewModels
 		{
 			try
 			{
-				if (!RemoteControlDetails.CheckIfControlAvailable())
+				if (!RemoteControlDetails.CheckIfControlAvailable(false))
 				{
 					return;
 				}

@@ -45,10 +45,10 @@ namespace QuaneVik.Services.Communication
         public int CurrentMonitorWidth => ResProtocolMap.ContainsKey(CurrentMonitor) ? ResProtocolMap[CurrentMonitor].ActualWidth : 0;
         public int CurrentMonitorHeight => ResProtocolMap.ContainsKey(CurrentMonitor) ? ResProtocolMap[CurrentMonitor].ActualHeight : 0;
         private ConcurrentDictionary<string, ResProtocol> ResProtocolMap { get; set; }
-        private PerformanceTracker PerformanceTracker { get; set; }
+        private PerformanceTracker.PerformanceTracker PerformanceTracker { get; set; }
         private ProtocolHandler ProtocolHandler { get; set; }
 
-        public RenderingEngineCommunicator(PerformanceTracker PerformanceTracker, SessionDetails SessionDetails, ProtocolHandler ProtocolHandler, MainViewModel MainViewModel)
+        public RenderingEngineCommunicator(PerformanceTracker.PerformanceTracker PerformanceTracker, SessionDetails SessionDetails, ProtocolHandler ProtocolHandler, MainViewModel MainViewModel)
         {
             try
             {

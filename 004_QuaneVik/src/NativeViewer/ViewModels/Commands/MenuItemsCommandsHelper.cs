@@ -192,6 +192,24 @@ namespace QuaneVik.ViewModels.Commands
             }
         }
 
+        public void UnSubscribeEvents()
+        {
+            try
+            {
+                foreach (PropertyInfo CommandProperty in GetType().GetProperties())
+                {
+                    if (CommandProperty.GetValue(this) is CommandBase Command)
+                    {
+                        Command.TrackFeature -= CommandBaseTrackFeature;
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                CrashHandlerUtil.Instance?.HandleCrash(e, true);
+            }
+        }
+
         private void CommandBaseTrackFeature(string FeatureName)
         {
             try

@@ -130,7 +130,7 @@ namespace QuaneVik.ViewModels
         {
             try
             {
-                if(KeyValidTillTimeSpan.Hours < 0)
+                if(KeyValidTillTimeSpan.TotalHours < 1)
                 {
                     if (KeyValidTillTimeSpan.Minutes < 2)
                     {

@@ -16,7 +16,7 @@ namespace QuaneVik.ViewModels
 {
     public partial class MainViewModel : ViewModelBase, IProtocolConsumer
     {
-        private async void NetworkUtils_BackOnline()
+        private async void HandleRebootReconnected()
         {
             try
             {
@@ -31,7 +31,7 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async void LeaveSessionCommand_LeaveSession()
+        private async void HandleAgentLeft()
         {
             try
             {
@@ -52,7 +52,7 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async void AgentLoggedOffEvent()
+        private async void HandleAgentLoggingOff()
         {
             try
             {
@@ -65,7 +65,7 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async void AgentRebootEvent()
+        private async void HandleAgentReboot()
         {
             try
             {
@@ -78,7 +78,7 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async void ExecuteIdleSessionEndConfirmation(string Request)
+        private async void HandleZP2IdleTimeout(string Request)
         {
             try
             {
@@ -138,7 +138,7 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async void HandleSessionExpiration()
+        private async void HandleSessionTimedOut()
         {
             try
             {
@@ -160,7 +160,7 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async Task HandleMainWindowResizeEvent()
+        public async Task HandleAppSizeChangedEndedEvent()
         {
             try
             {
@@ -176,7 +176,7 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async Task HandleMainWindowDelayedResizeEvent()
+        public async Task HandleAppStateChangedEvent()
         {
             try
             {
@@ -206,7 +206,7 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async Task HandleSystemDisplaySettingsChangedEvent()
+        public async Task HandleSystemDisplaySettingsChangedEvent()
         {
             try
             {

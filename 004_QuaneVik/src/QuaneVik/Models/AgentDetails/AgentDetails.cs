@@ -528,7 +528,7 @@ namespace QuaneVik.Models.AgentDetails
 							break;
 
 							case "script_executor_v1":
-								if (!((JToken)feature).GetType().Equals(typeof(JObject)) || ((JObject)feature).ContainsKey("supported_scripts"))
+								if (((JToken)feature).GetType().Equals(typeof(JObject)) && ((JObject)feature).ContainsKey("supported_scripts"))
 								{
 									SupportedScripts.Clear();
 									foreach (var script in (JArray)feature["supported_scripts"])
@@ -603,7 +603,7 @@ namespace QuaneVik.Models.AgentDetails
 				DefaultGateway		= JsonUtils.ReadJsonStringValue(DeviceDetailsJson, "default_gateway", DefaultGateway);
 				DhcpServer			= JsonUtils.ReadJsonStringValue(DeviceDetailsJson, "dhcp_server", DhcpServer);
 
-				JObject SystemDetails = JsonUtils.ReadJsonObjectValue(DeviceDetailsJson, "system_details");
+				JObject SystemDetails = JsonUtils.ReadJsonObjectValue(DeviceDetailsJson, "system_details", null);
 				if (SystemDetails != null)
 				{
 					ComputerFullName		= JsonUtils.ReadJsonStringValue(SystemDetails, "computer_fullname", ComputerFullName);

@@ -109,6 +109,18 @@ namespace QuaneVik.Models.FeatureDetails
             }
         }
 
+        public void UnSubscribeEvents()
+        {
+            try
+            {
+                LicenseManager.UpdateCanIShowThisFeature[FeaturesList.ElevateToAdminMode] -= LicenseManager_UpdateCanIShowElevateToAdminMode;
+            }
+            catch (Exception ex)
+            {
+                CrashHandlerUtil.Instance?.HandleCrash(ex);
+            }
+        }
+
         void RegisterHandlers()
         {
             try

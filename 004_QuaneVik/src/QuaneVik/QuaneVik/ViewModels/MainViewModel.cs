@@ -123,7 +123,7 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async Task HandleZUProtocol()
+        private async Task HandleSharingStatusWaitingForConfirmation()
         {
             try
             {
@@ -144,7 +144,7 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async Task HandleConfirmationDeniedProtocol()
+        private async Task HandleSharingStatusDeclined()
         {
             try
             {
@@ -156,7 +156,7 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async void HandleScreenSharingPausedProtocol()
+        private async void HandleAgentPausedScreenSharing()
         {
             try
             {
@@ -172,7 +172,7 @@ namespace QuaneVik.ViewModels
         }
 
         //Triggered only for enabling screen sharing
-        private async Task ExecuteStartScreenSharingProtocols()
+        private async Task HandleSharingStatusAcceptedOrATTShareStart()
         {
             try
             {
@@ -262,7 +262,7 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async Task HandleZNProtocol(NotificationSeverity NotificationSeverity, string NotificationMessage, HyperlinkID HyperlinkID = HyperlinkID.None)
+        private async Task HandleZNProtocol(NotificationSeverity NotificationSeverity, string NotificationMessage, HyperlinkID HyperlinkID = HyperlinkID.DefaultHyperlinkCommand)
         {
             try
             {
@@ -271,7 +271,7 @@ namespace QuaneVik.ViewModels
                 string HyperlinkText = string.Empty;
                 CommandBase NotificationCommand = null;
 
-                if (HyperlinkID != HyperlinkID.None)
+                if (HyperlinkID != HyperlinkID.DefaultHyperlinkCommand)
                     GenerateHyperlinkMessageAndCommand(HyperlinkID, out HyperlinkText, out NotificationCommand);
 
                 NotificationService.ShowNewNotification(NotificationSeverity, NotificationMessage, HyperlinkText, NotificationCommand);
@@ -282,7 +282,7 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async void HandleZCProtocol()
+        private async void HandleImageAccessDenied()
         {
             try
             {

@@ -216,9 +216,9 @@ namespace QuaneVik.Services.DependencyManager
 
                 if (AdditionalDependencyObject != null)
                 {
-                    UpdateNeeded = JsonUtils.ReadJsonBoolValue(AdditionalDependencyObject, "update_needed");
-                    DownloadURL = JsonUtils.ReadJsonStringValue(AdditionalDependencyObject, "download_url");
-                    FallbackURL = JsonUtils.ReadJsonStringValue(AdditionalDependencyObject, "fallback_url");
+                    UpdateNeeded = JsonUtils.ReadJsonBoolValue(AdditionalDependencyObject, "update_needed", false);
+                    DownloadURL = JsonUtils.ReadJsonStringValue(AdditionalDependencyObject, "download_url", string.Empty);
+                    FallbackURL = JsonUtils.ReadJsonStringValue(AdditionalDependencyObject, "fallback_url", string.Empty);
                 }
             }
             catch (Exception e)
@@ -279,7 +279,7 @@ namespace QuaneVik.Services.DependencyManager
                         DependencyDownloadStarted = string.Format(DependencyDownloadStarted, Application.Current.Resources["FileTransferHeader"]?.ToString());
                     }
                     NotificationService.ShowNewNotification(NotificationSeverity.Info, DependencyDownloadStarted, string.Empty);
-                    Thread DownloadDependencyThread = new Thread(() => DownloadDependency(DownloadURL, FallbackURL, AdditionalDependency));
+                    System.Threading.Thread DownloadDependencyThread = new System.Threading.Thread(() => DownloadDependency(DownloadURL, FallbackURL, AdditionalDependency));
                     DownloadDependencyThread.Start();
                 }
                 else

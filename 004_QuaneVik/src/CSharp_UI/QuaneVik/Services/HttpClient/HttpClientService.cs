@@ -137,7 +137,7 @@ namespace QuaneVik.Services.HttpClient {
                         APIUrlBuilder.Append("https://" + SessionDetails.WebServer + "/api/v1/send_feedback?session_token=" + SessionDetails.SessionToken + "&client_token=" + SessionDetails.ClientToken);
                         break;
                     case APIType.SendLogs:
-                        APIUrlBuilder.Append("https://" + SessionDetails.WebServer + "/api/v1/send_feedback?session_token=" + SessionDetails.SessionToken + "&client_token=" + SessionDetails.ClientToken);
+                        APIUrlBuilder.Append("https://" + SessionDetails.WebServer + "/api/v1/native_viewer/logs?session_token=" + SessionDetails.SessionToken + "&client_token=" + SessionDetails.ClientToken);
                         break;
                     case APIType.SendSessionNotes:
                         APIUrlBuilder.Append("https://" + SessionDetails.WebServer + "/api/v1/session/native_viewer/notes?session_token=" + SessionDetails.SessionToken + "&client_token=" + SessionDetails.ClientToken);

@@ -1,10 +1,14 @@
 using System;
+using System.Diagnostics;
+using System.Threading.Tasks;
 using CSharpUtils.CrashHandlerUtil;
 using CSharpUtils.Logger;
 using CSharpUtils.PerformanceTrackingUtil;
 using QuaneVik.Models.SessionDetails;
 using Newtonsoft.Json.Linq;
 using QuaneVik.Services.HttpClient;
+using QuaneVik.ViewModels;
+using Newtonsoft.Json;
 
 namespace QuaneVik.Services.PerformanceTracker {
     public sealed class PerformanceTracker : PerformanceTrackingUtil {
@@ -15,6 +19,9 @@ namespace QuaneVik.Services.PerformanceTracker {
         public long GatewayInitResponseTime { get; set; }
         public long RenderingEngineLaunchTime { get; set; }
         public long RenderingEngineHostedTime { get; set; }
+        public long NetworkUnavailableStart { get; set; }
+        public long NetworkUnavailableEnd { get; set; }
+        public long NetworkConnectionEstablishedTime { get; set; }
 
         public event Action<JObject> SendMonitoringRequest;
         private HttpClientService HttpClientService { get; set; }
@@ -71,6 +78,47 @@ namespace QuaneVik.Services.PerformanceTracker {
             } catch (Exception E) {
                 CrashHandlerUtil.Instance?.HandleCrash(E);
             }
+        }
+
+        /// <summary>
+        /// Forms the monitoring API payload of a performance report (see <see cref="SendMonitoringRequest"/>) of the given process.
+        /// </summary>
+        public async Task<string> GetMonitoringInformation(Process Process, JObject PerformanceDetails) {
+            try {
+                await Task.Delay(0);
+                PerformanceDetails["NETWORK_UNAVAILABLE_START_TIME"] = NetworkUnavailableStart;
+                PerformanceDetails["NETWORK_UNAVAILABLE_END_TIME"] = NetworkUnavailableEnd;
+                PerformanceDetails["GW_CONNECTION_ESTABLISHED_TIME"] = NetworkConnectionEstablishedTime;
+                Logger.Instance?.Info($"Monitoring information formed for {Process.ProcessName}");
+                return FrameMonitoringInformation(MainViewModel.PerformanceTrackingTableName, PerformanceDetails);
+            } catch (Exception E) {
+                CrashHandlerUtil.Instance?.HandleCrash(E);
+                return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Sends a used feature to the monitoring API.
+        /// </summary>
+        public void SendFeatureTrackingInformation(JObject FeatureDetails) {
+            try {
+                string Message = FrameMonitoringInformation(MainViewModel.FeatureTrackingTableName, FeatureDetails);
+                Task.Run(() => {
+                    HttpClientService.MakeHttpRequestForNonFileContentType(APIType.Monitoring, null, Message, ContentType.Json, HttpMethodType.Put, out int StatusCode, out string _);
+                    if(StatusCode != 200) Logger.Instance?.Error("Feature tracking api failed");
+                });
+            } catch (Exception E) {
+                CrashHandlerUtil.Instance?.HandleCrash(E);
+            }
+        }
+
+        private string FrameMonitoringInformation(string TableName, JObject Data) {
+            return new JObject() {
+                { "REPORTS_TABLE", TableName },
+                { "ID", $"{SessionDetails.SessionID}_{DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()}" },
+                { "OPERATION", "UPDATE" },
+                { "DATA", Data }
+            }.ToString(Formatting.None);
         }
 
         public void ReportREMonitoring() {

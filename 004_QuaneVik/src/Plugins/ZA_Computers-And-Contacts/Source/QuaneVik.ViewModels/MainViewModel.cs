@@ -18,9 +18,7 @@ using QuaneVik.Dialogs;
 using QuaneVik.Models.AgentDetails;
 using QuaneVik.Models.FeatureDetails;
 using QuaneVik.Models.SessionDetails;
-using QuaneVik.Models.QuaneVikStates.StatesID;
 using QuaneVik.Services.Communication;
-using QuaneVik.Services.FileTransfer;
 using QuaneVik.Services.NativeMethods;
 using QuaneVik.Services.Notifications;
 using QuaneVik.Services.PerformanceTracker;
@@ -188,296 +186,11 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async void HandleZSProtocol(string RemainingProtocolToBeProcessed)
-        {
-            try
-            {
-                var IncomingMessageDetails = RemainingProtocolToBeProcessed.Split(ProtocolDefinitions.CMD_SEPERATOR_CHAR);
-
-                switch (IncomingMessageDetails[0])
-                {
-                    case ProtocolDefinitions.ZS_SESSION_TIMEOUT:
-                        HandleZP2IdleTimeout(IncomingMessageDetails[1]);
-                        break;
-
-                    case ProtocolDefinitions.ZS_BOTTOM_TOOLBAR_IDLE_TIMEOUT_ALERT:
-                        HandleNeedIdleSessionConfirmation();
-                        break;
-
-                    case ProtocolDefinitions.ZS_BOTTOM_TOOLBAR_END_SESSION:
-                        HandleSessionNotIdle();
-                        break;
-
-                    case ProtocolDefinitions.ZS_ATTENDEE_JOINED_SESSION_WITH_CONFERENCE_MODULE:
-                    case ProtocolDefinitions.ZS_ATTENDEE_JOIN_SESSION:
-                        {
-                            var AttendeeData = JObject.Parse(IncomingMessageDetails[1]);
-                            HandleAttendeeConnected(AttendeeData);
-                            break;
-                        }
-
-                    case ProtocolDefinitions.ZS_ATTENDEE_LEFT_SESSION_WITH_CONFERENCE_MODULE:
-                    case ProtocolDefinitions.ZS_ATTENDEE_LEAVE_SESSION:
-                        {
-                            var AttendeeData = JObject.Parse(IncomingMessageDetails[1]);
-                            HandleAttendeeDisconnected(AttendeeData);
-                            break;
-                        }
-
-                    case ProtocolDefinitions.ZS_ATTENDEE_STARTED_SCREEN_SHARING:
-                    case ProtocolDefinitions.ZS_ATTENDEE_SCREEN_SHARE_START:
-                        {
-                            NotifyApplicationSharingStart(ApplicationTitle: string.Empty);
-                            break;
-                        }
-                    case ProtocolDefinitions.ZS_ATTENDEE_STOPPED_SCREEN_SHARING:
-                    case ProtocolDefinitions.ZS_ATTENDEE_SCREEN_SHARE_STOP:
-                        {
-                            break;
-                        }
-
-                    case ProtocolDefinitions.ZS_ATTENDEE_ANNOTATION_STATUS:
-                        {
-                            QuaneVikStates.IsAnnotationOn = IncomingMessageDetails[1].Equals(ProtocolDefinitions.ANNOTATION_STATUS_ON);
-                            break;
-                        }
-
-                    case ProtocolDefinitions.ATT_SHARING:
-                    case ProtocolDefinitions.ATT_SHARE_START:
-                        {
-                            NotifyApplicationSharingStart(ApplicationTitle: IncomingMessageDetails[2]);
-                            break;
-                        }
-                    case ProtocolDefinitions.ATT_SHARING_STATUS:
-                        {
-                            switch (IncomingMessageDetails[1])
-                            {
-                                case ProtocolDefinitions.ATT_SHARING_STATUS_WAITING_CONFIRMATION:
-                                    await HandleSharingStatusWaitingForConfirmation();
-                                    break;
-
-                                case ProtocolDefinitions.ATT_SHARING_STATUS_DECLINED:
-                                    await HandleSharingStatusDeclined();
-                                    break;
-
-                                case ProtocolDefinitions.ATT_SHARING_STATUS_ACCEPTED:
-                                    await HandleSharingStatusAcceptedOrATTShareStart();
-                                    break;
-                                default:
-                                    break;
-                            }
-
-                            break;
-                        }
-
-                    case ProtocolDefinitions.ATT_PAUSE_RESUME:
-                    case ProtocolDefinitions.ATT_SHARE_PAUSE:
-                        HandleAgentPausedScreenSharing();
-                        break;
-
-                    case ProtocolDefinitions.ATT_STOP:
-                    case ProtocolDefinitions.ATT_SHARE_STOP:
-                        HandleATTStopProtocol();
-                        break;
-
-                    case ProtocolDefinitions.ZS_CONNECTION_DOWN:
-                        HandleAgentConnectionDown(Application.Current.Resources[CommonHelper.ATTENDEE_DISCONNECTED_REASON].ToString());
-                        break;
-
-                    case ProtocolDefinitions.ZS_NETWORK_STATS:
-                        {
-                            var NetworkStatsTimeout = Convert.ToInt32(IncomingMessageDetails[1]) * 1000;
-
-                            await NotifyUser(NotificationSeverity.Info, Application.Current.Resources[CommonHelper.NETWORK_PAUSE].ToString(),
-                                                    HyperlinkID.NetworkStats);
-
-                            await Task.Delay(NetworkStatsTimeout);
-
-                            await NotifyUser(NotificationSeverity.Info, Application.Current.Resources[CommonHelper.NETWORK_RESUME].ToString(),
-                                                    HyperlinkID.NetworkStats);
-
-                            break;
-                        }
-
-                    case ProtocolDefinitions.ZS_UPGRADE_IN_PROGRESS:
-                        {
-                            var UpgradeInProgressTimeout = Convert.ToInt32(IncomingMessageDetails[1]) * 1000;
-
-                            await NotifyUser(NotificationSeverity.Info, Application.Current.Resources[CommonHelper.UPGRADE_IN_PROGRESS].ToString(),
-                                                HyperlinkID.NetworkStats);
-
-                            await Task.Delay(UpgradeInProgressTimeout);
-
-                            await NotifyUser(NotificationSeverity.Info, Application.Current.Resources[CommonHelper.UPGRADE_SUCCESS].ToString(), HyperlinkID.NetworkStats);
-                            break;
-                        }
-
-                    case ProtocolDefinitions.ZS_E17_UPGRADE_IN_PROGRESS:
-                        {
-                            var UpgradeInProgressTimeout = Convert.ToInt32(IncomingMessageDetails[1]) * 1000;
-
-                            await NotifyUser(NotificationSeverity.Info, Application.Current.Resources[CommonHelper.PAUSE_FOR_UPGRADE].ToString(),
-                                                HyperlinkID.NetworkStats);
-
-                            await Task.Delay(UpgradeInProgressTimeout);
-
-                            await NotifyUser(NotificationSeverity.Info, Application.Current.Resources[CommonHelper.RESUME_AFTER_UPGRADE].ToString(), HyperlinkID.NetworkStats);
-                            break;
-                        }
-
-                    case ProtocolDefinitions.ZS_E17_UPGRADE_VIEWER:
-                        break;
-
-                    case ProtocolDefinitions.ZS_ATTENDEE_REQUESTED_FOR_CONTROL:
-                        {
-                            FeatureDetailsHelper.RemoteControlDetails.RequestReceived();
-                            if (MenuItemsStateHelper.IsRemoteControlMenuItemEnabled)
-                            {
-                                MenuItemsCommandsHelper.RequestControlCommand.Execute(null);
-                            }
-                            break;
-                        }
-
-                    case ProtocolDefinitions.ZS_START_REMOTE_ADMIN_ACCESS:
-                        break;
-
-                    case ProtocolDefinitions.ZS_START_SCREEN_SHARING:
-                        {
-                            NotifyApplicationSharingStart(ApplicationTitle: IncomingMessageDetails[2]);
-                            if (MenuItemsStateHelper.IsSharingMenuItemEnabled)
-                            {
-                                await MenuItemsCommandsHelper.ChangeShareCommand.ExecuteAsync(null);
-                            }
-                            break;
-                        }
-
-                    case ProtocolDefinitions.ZS_ALL_APPLICATION_SHARING:
-                        {
-                            NotifyApplicationSharingStart(ApplicationTitle: IncomingMessageDetails[1]);
-                            if (MenuItemsStateHelper.IsSharingMenuItemEnabled)
-                            {
-                                await MenuItemsCommandsHelper.ChangeShareCommand.ExecuteAsync(null);
-                            }
-                            break;
-                        }
-                    case ProtocolDefinitions.ZS_FILE_SYNC_AGENT_TO_CUSTOMER:// File moved from Agent to your computer.
-                        {
-                            await FeatureDetailsHelper.CopySyncDetails.NotifyFileMoved(isZPMovedFileToCustomerPC: false);
-                            break;
-                        }
-                    case ProtocolDefinitions.ZS_FILE_SYNC_CUSTOMER_TO_AGENT:// File moved from your computer to Agent.
-                        {
-                            await FeatureDetailsHelper.CopySyncDetails.NotifyFileMoved(isZPMovedFileToCustomerPC: true);
-                            break;
-                        }
-                    case ProtocolDefinitions.ZS_ATTENDEE_REQESTED_FOR_FILE_TRANSFER:
-                        {
-                            if (MenuItemsStateHelper.IsFileTransferMenuItemEnabled)
-                            {
-                                MenuItemsCommandsHelper.FileTransferCommand.Execute(null);
-                                await Task.Delay(TimeSpan.FromMilliseconds(FileTransferNotificationNavigation.NotificationOnZPRequestMs)); // Allow some time for the file transfer panel to open, before playing notification sound.
-                                PlayNotificationSoundOrNavigateToSummary(FileTransferNotificationNavigation.ShouldNavigateToSummaryList, NotificationSounds.ZoomPresenter_Request);
-                            }
-                            break;
-                        }
-
-                    case ProtocolDefinitions.ZS_SCREEN_CAPTURED:
-                        {
-                            if (MenuItemsStateHelper.IsScreenCaptureMenuItemEnabled)
-                            {
-                                FeatureDetailsHelper.AutomaticSaveImageDetails.IsZPRequestedToSave = true;
-                                MenuItemsCommandsHelper.CaptureScreenCommand?.Execute(null);
-                            }
-                            break;
-                        }
-
-                    case ProtocolDefinitions.ZS_IMAGE_ACCESS_DENIED:
-                        HandleImageAccessDenied();
-                        break;
-
-                    case ProtocolDefinitions.ZS_ZA_REBOOT_INITIALIZED:
-                        HandleRebootInitiated();
-                        break;
-
-                    case ProtocolDefinitions.ZS_AGENT_REBOOTED:
-                        HandleRebootReconnected();
-                        break;
-
-                    default:
-                        Logger.Instance?.Info("Unhandled Protocol " + IncomingMessageDetails[0], nameof(HandleIncomingMessage));
-                        break;
-                }
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private async Task HandleSharingStatusWaitingForConfirmation()
-        {
-            try
-            {
-                await NotifyUser(NotificationSeverity.Info, Application.Current.Resources[CommonHelper.SHARE_CONFIRMATION1].ToString(),
-                            HyperlinkID.NetworkStats);
-                await NotifyUser(NotificationSeverity.Info, Application.Current.Resources[CommonHelper.SHARE_CONFIRMATION2].ToString(),
-                            HyperlinkID.NetworkStats);
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private async Task HandleSharingStatusDeclined()
-        {
-            try
-            {
-                await NotifyUser(NotificationSeverity.Info, Application.Current.Resources[CommonHelper.SHARING_DECIDED].ToString(), HyperlinkID.NetworkStats);
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private async void HandleAgentPausedScreenSharing()
-        {
-            try
-            {
-                if (FeatureDetailsHelper.IsSharingPaused != null)
-                {
-                    await NotifyUser(NotificationSeverity.Info, Application.Current.Resources[CommonHelper.SHARING_PAUSE].ToString(), HyperlinkID.DefaultHyperlinkCommand);
-                }
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private async Task HandleSharingStatusAcceptedOrATTShareStart()
-        {
-            try
-            {
-                await NotifyUser(NotificationSeverity.Info, Application.Current.Resources[CommonHelper.NOW_SHARING_MESSAGE].ToString(),
-                            HyperlinkID.NetworkStats);
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
         private async void HandleAgentConnectionDown(string Reason)
         {
             try
             {
-                if (QuaneVikCloseCommand.IsQuaneVikCloseInitiated)
-                {
-                    return;
-                }
-                await NotifyUser(NotificationSeverity.Warning, Application.Current.Resources[CommonHelper.USER_DISCONNECTED].ToString() + Reason, HyperlinkID.NetworkStats);
+                await NotifyUser(NotificationSeverity.Warning, Application.Current.Resources["TemporarilyLostConnectionAtCustomerEndReasoning"].ToString() + Reason, HyperlinkID.NetworkStats);
             }
             catch (Exception ex)
             {
@@ -551,23 +264,6 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private async void HandleImageAccessDenied()
-        {
-            try
-            {
-                await NotifyUser(NotificationSeverity.Warning, Application.Current.Resources[CommonHelper.REQUEST_DENIED].ToString(), HyperlinkID.NetworkStats);
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private void HandleRebootInitiated()
-        {
-            FeatureDetailsHelper.RebootDetails.IsRebootInProgress = true;
-        }
-
         /// <summary>
         /// RE initiated launch
         /// </summary>
@@ -594,11 +290,6 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        private void HandleRebootReconnected()
-        {
-            FeatureDetailsHelper.RebootDetails.IsRebootInProgress = false;
-        }
-
         /// <summary>
         /// Does immediately after RE launched & WMCreate
         /// </summary>
@@ -612,126 +303,6 @@ namespace QuaneVik.ViewModels
                     WebSocketHandler.EstablishConnection();
                     IsFirstRenderingEngineUpdatedEvent = false;
                 }
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private async void HandleAgentLeft()
-        {
-            try
-            {
-                if (await ConfirmIfRemoteSupportIsEnded())
-                {
-                    EndSessionCommand.EndSession();
-                }
-                else
-                {
-                    EndTimedOutSession();
-                }
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private async void HandleAgentLoggingOff()
-        {
-            try
-            {
-                var IsUserChoseToEndApplication = await ConfirmIfRemoteSupportIsEnded(AreYouSureDialogType.CloseAfterDisconnection);
-                if (IsUserChoseToEndApplication)
-                {
-                    ExitQuaneVikCommand.IsExitCommandActivated = true;
-                    ExitQuaneVikCommand.ExecuteCommand();
-                }
-                else
-                {
-                    EndLogOffOrRebootSession();
-                }
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private async void HandleAgentReboot()
-        {
-            try
-            {
-                var IsUserChoseToEndApplication = await ConfirmIfRemoteSupportIsEnded(AreYouSureDialogType.EndSessionAfterReboot);
-                if (IsUserChoseToEndApplication)
-                {
-                    ExitQuaneVikCommand.IsExitCommandActivated = true;
-                    ExitQuaneVikCommand.ExecuteCommand();
-                }
-                else
-                {
-                    EndLogOffOrRebootSession();
-                }
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private async void HandleZP2IdleTimeout(string Request)
-        {
-            try
-            {
-                var RequestStrings = Request.Split(' ');
-                ShowEndSessionDueToTimeOutDialog(TimeSpan.FromSeconds(Convert.ToInt32(RequestStrings[1])));
-                await ConfirmIfRemoteSupportIsEnded(AreYouSureDialogType.CloseOnTimeOut);
-                if (QuaneVikStates.ApplicationState == ApplicationStatesID.InConference)
-                {
-                    await Task.Delay(TimeSpan.FromMilliseconds(Convert.ToInt32(RequestStrings[1])));
-                    ExitQuaneVikCommand.ExecuteCommand();
-                    return;
-                }
-                IsIdleSessionTimedOut = true;
-                HandleSessionTimedOut();
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private async void HandleNeedIdleSessionConfirmation()
-        {
-            try
-            {
-                await NotifyUser(NotificationSeverity.Info, Application.Current.Resources[CommonHelper.MESSAGE_NEED_IDLE_SESSION_CONFIRMATION].ToString(), HyperlinkID.DefaultHyperlinkCommand);
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private async void HandleSessionNotIdle()
-        {
-            try
-            {
-                await NotificationService.ShowNewNotificationAsync(NotificationSeverity.Info, Application.Current.Resources[CommonHelper.MESSAGE_SESSION_NOT_IDLE].ToString());
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private async void HandleSessionTimedOut()
-        {
-            try
-            {
-                await ConfirmIfRemoteSupportIsEnded(AreYouSureDialogType.EndSessionOnTimeOut);
-                EndSessionCommand.EndSession();
             }
             catch (Exception ex)
             {
@@ -827,106 +398,6 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        /// <summary>
-        /// Handles zoom app resize or maximize/minimize request
-        /// </summary>
-        public async Task HandleAppSizeChangedEndedEvent()
-        {
-            try
-            {
-                await System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(1.5));//to make sure RE window is loaded properly (for smooth resizing)
-                System.Windows.Application.Current.MainWindow.WindowState = WindowState.Normal;
-
-                System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(500)).ContinueWith(UITask =>
-                {
-                    Application.Current.Dispatcher.Invoke(new Action(() =>
-                    {
-                        /// Workaround to trigger App size changed.
-                        /// Needed for re-layout for RE to prevent WPF black screen issue
-                        if (App.Current.MainWindow != null)
-                        {
-                            App.Current.MainWindow.Width += 0.01;
-                            // Similarly to the Width hack, trigger UIElement.Arrange & Measure.
-                            // Without the following line, the remote control RE window does not cover the entire screen.
-                            App.Current.MainWindow.InvalidateVisual();
-                            App.Current.MainWindow.Height += 0.01;
-                        }
-                    }));
-                });
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        /// <summary>
-        /// Handles zoom app minimize/maximize request
-        /// </summary>
-        public async Task HandleAppStateChangedEvent()
-        {
-            try
-            {
-                if (QuaneVikStates.IsScreensaverActivated)
-                {
-                    return;
-                }
-
-                if (QuaneVikStates.IsOrganizationPolicyEnabledToMinimize)
-                {
-                    // Organization restricts to swith to RE window on windows key press or swichting thro screenshot diaglog
-                    if (DateTimeOffset.Now.ToUnixTimeMilliseconds() > QuaneVikStates.SwitchToRenderingEngineWindowTime)
-                    {
-                        System.Windows.Application.Current.MainWindow.WindowState = WindowState.Maximized;
-                    }
-                    return;
-                }
-
-                await HandleAppSizeChangedEndedEvent();
-
-                SetAsForegroundWindow(RenderingEngineHandle);
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        /// <summary>
-        /// Handles windows display settings resize 
-        /// ex: taskbar portrait/landscape
-        /// </summary>
-        public async Task HandleSystemDisplaySettingsChangedEvent()
-        {
-            try
-            {
-                await System.Threading.Tasks.Task.Delay(2000);//to make sure RE window is loaded properly (for smooth resizing)
-                System.Windows.Application.Current.MainWindow.WindowState = WindowState.Normal;
-
-                System.Threading.Tasks.Task.Delay(TimeSpan.FromMilliseconds(1000)).ContinueWith(UITask =>
-                {
-                    Application.Current.Dispatcher.Invoke(new Action(() =>
-                    {
-                        /// Workaround to trigger App size changed.
-                        /// Needed for re-layout for RE to prevent WPF black screen issue
-                        if (App.Current.MainWindow != null)
-                        {
-                            App.Current.MainWindow.Width += 0.01;
-                            // Similarly to the Width hack, trigger UIElement.Arrange & Measure.
-                            // Without the following line, the remote control RE window does not cover the entire screen.
-                            App.Current.MainWindow.InvalidateVisual();
-                            App.Current.MainWindow.Height += 0.01;
-                            Logger.Instance?.Info($"Zoom App resized for, OnDisplaySettingsChanged.", nameof(HandleSystemDisplaySettingsChangedEvent));
-                        }
-                    }));
-                });
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
         public bool ShouldWeProcessKeyboardEvent()
         {
             try
@@ -964,7 +435,7 @@ namespace QuaneVik.ViewModels
         {
             try
             {
-                if (!FeatureDetailsHelper.RemoteControlDetails.CheckIfControlAvailable(isNotifiyNotAvailable: false))
+                if (!FeatureDetailsHelper.RemoteControlDetails.CheckIfControlAvailable(false))
                 {
                     NotificationService.ShowNewNotification(NotificationSeverity.Warning,
                                         Application.Current.Resources["CantCaptureMouseOrKeyboardEventsSinceNoControl"].ToString(),
@@ -985,28 +456,6 @@ namespace QuaneVik.ViewModels
             {
                 CrashHandlerUtil.Instance?.HandleCrash(ex);
                 return true;
-            }
-        }
-
-        private async void EndSessionCommand_EndSession()
-        {
-            try
-            {
-                SessionRecordingTimer.Stop();
-                await HandleFileTransferAbortIfAny();
-                var IsUserChoseToEndApplication = await ConfirmIfRemoteSupportIsEnded();
-                if (IsUserChoseToEndApplication)
-                {
-                    ExitQuaneVikCommand.ExecuteCommand();
-                }
-                else
-                {
-                    EndSessionEndProcess();
-                }
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
@@ -1031,14 +480,14 @@ namespace QuaneVik.ViewModels
         {
             try
             {
-                if (FeatureDetailsHelper.SessionRecordingDetails.RecordStatus == SessionRecordingStatus.Started
+                if (FeatureDetailsHelper.SessionRecordingDetails.RecordStatus == RecordStatus.Enabled
                     && FeatureDetailsHelper.SessionRecordingDetails.RecordingType == RecordingType.Automatic)
                 {
                     NotificationService.ShowNewNotification(NotificationSeverity.Info,
                                                             Application.Current.Resources["Notify.SessionRecording.Started"].ToString());
                     ResumeSessionRecordingTimer();
                 }
-                else if (FeatureDetailsHelper.SessionRecordingDetails.RecordStatus != SessionRecordingStatus.Started
+                else if (FeatureDetailsHelper.SessionRecordingDetails.RecordStatus != RecordStatus.Enabled
                          || FeatureDetailsHelper.SessionRecordingDetails.RecordingType == RecordingType.Disabled)
                 {
                     FeatureDetailsHelper.SessionRecordingDetails.IsRecordingPaused = null;
@@ -1047,54 +496,11 @@ namespace QuaneVik.ViewModels
                 {
                     ResumeSessionRecordingTimer();
                 }
-                else if (FeatureDetailsHelper.SessionRecordingDetails.OnDemandSessionRecordingStatus == OnDemandSessionRecordingStatus.Stopped
+                else if (FeatureDetailsHelper.SessionRecordingDetails.OnDemandSessionRecordingStatus == OnDemandSessionRecordingStatus.NotStartedOrPaused
                      && FeatureDetailsHelper.SessionRecordingDetails.IsRecordingPaused != null)
                 {
                     PauseSessionRecordingTimer();
                 }
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private async void ElevateToAdminModeDetails_ServiceConfirmSuccess()
-        {
-            try
-            {
-                var Message = Application.Current.Resources[CommonHelper.ELEVATE_TO_ADMIN_MODE_NOTIFICATION_MESSAGE].ToString();
-                await NotificationService.ShowNewNotificationAsync(NotificationSeverity.InfoWithCommand,
-                                                                Message,
-                                                                Application.Current.Resources[CommonHelper.RESTART_NOW_LINK].ToString(),
-                                                                MenuItemsCommandsHelper.ElevateToAdminModeCommand);
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private async void ElevateToAdminModeDetails_ServiceConfirmFailure()
-        {
-            try
-            {
-                await NotificationService.ShowNewNotificationAsync(NotificationSeverity.Error,
-                                                        Application.Current.Resources[CommonHelper.SERVICE_CONFIRM_FAILED_NOTIFICATION_MESSAGE].ToString());
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        private async void ElevateToAdminModeDetails_LogonSuccess()
-        {
-            try
-            {
-                var Message = Application.Current.Resources[CommonHelper.ALREADY_ELEVATED_NOTIFICATION_MESSAGE].ToString();
-
-                await NotificationService.ShowNewNotificationAsync(NotificationSeverity.Info, Message);
             }
             catch (Exception ex)
             {
@@ -1122,56 +528,6 @@ namespace QuaneVik.ViewModels
             }
         }
 
-        /// <summary>
-        /// Periodically trigger the function from MainWindow.CS instead of getting updated from session api as this may be shown for longer period before gets countered with <see cref="SessionSummaryViewModel.National_Dialing_Code"/>
-        /// </summary>
-        private async void GetAgentLocationRoutine()
-        {
-            try
-            {
-                await System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(2));
-
-                /// Run the below routine only when ACTS did not sent the <see cref="ProtocolDefinitions.ZS_SERVER_KEEP_ALIVE_REQUEST"/> containing pre-populated Daling code and Country from API.
-                var IsAcutalAgentLocationYetToBeUpdated = SessionDetails.National_Dialing_Code.IsNullOrEmpty() || ProtocolRequestStatus.UpdateSessionSummary == false;
-                ProtocolRequestStatus.UpdateSessionSummary = false;
-                while (IsAcutalAgentLocationYetToBeUpdated)
-                {
-                    Logger.Instance?.Info($"Trying to get agent location. National Code : {SessionDetails.National_Dialing_Code}, {nameof(GetAgentLocationRoutine)}");
-                    var AgentLocation = await CountryDetailsService.GetAgentLocationAsync();
-
-                    /// Breack the <see cref="GetAgentLocationRoutine()"/> incase the API Response contain empty National Code.
-                    if (AgentLocation.Item1.IsNullOrEmpty())
-                    {
-                        break;
-                    }
-                    if (ProtocolRequestStatus.UpdateSessionSummary)
-                    {
-                        Logger.Instance?.Info("Update Location request from ACTS/SimuSearch(B-63963). HTTP task is breaking.");
-                        SessionDetails.National_Dialing_Code = AgentLocation.Item1;
-                        SessionDetails.CountryName = AgentLocation.Item2;
-                        break;
-                    }
-
-                    IsAcutalAgentLocationYetToBeUpdated = !CountryDetailsService.IsCountryKeptIntentionaltlyEmpty() && SessionDetails.National_Dialing_Code != AgentLocation.Item1;
-
-                    /// Try til to get the appropriate National Code (Country Support Number)
-                    if (IsAcutalAgentLocationYetToBeUpdated)
-                    {
-                        await System.Threading.Tasks.Task.Delay(TimeSpan.FromSeconds(ProtocolRequestStatus.EvaluationDelayForAgentLocation));
-                        continue;
-                    }
-
-                    SessionDetails.National_Dialing_Code = AgentLocation.Item1;
-                    SessionDetails.CountryName = AgentLocation.Item2;
-                    break;
-                }
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
         public void PopulateSessionSummaryDetails(string SessionDuration)
         {
             try
@@ -1191,16 +547,9 @@ namespace QuaneVik.ViewModels
             {
                 WebSocketHandler.UnSubscribeEvents();
                 ProtocolHandler.UnSubscribeEvents();
-                ElevateToAdminModeDetails.UnSubscribeEvents();
-                RenderingEngineCommunicator.Close();
-                ProcessHelper.RemoveExitedEvent();
-                ProcessHelper.CloseHandle();
+                FeatureDetailsHelper.ElevateToAdminModeDetails.UnSubscribeEvents();
+                RenderingEngineCommunicator.StopNamedPipeListener();
                 MenuItemsCommandsHelper.UnSubscribeEvents();
-                await ShortCutKeysHandler.UnSubscribeEvents();
-                SessionRecordingDetails.DisableSessionRecording();
-                ClipboardMethods.CloseHandle();
-                await JobObject.UnSubscribeEvents();
-                await SingleInstanceApp.UnSubscribeEvents();
             }
             catch (Exception ex)
             {
@@ -1224,25 +573,6 @@ namespace QuaneVik.ViewModels
                         OpenedWindow.Close();
                     }
                 });
-            }
-            catch (Exception ex)
-            {
-                CrashHandlerUtil.Instance?.HandleCrash(ex);
-            }
-        }
-
-        public async Task CustomerJoinDurationTimerExceeded()
-        {
-            try
-            {
-                if (QuaneVikStates.InSessionInitializationView)
-                {
-                    Application.Current.MainWindow.Hide();
-
-                    await NotifyUser(NotificationSeverity.Warning, Application.Current.Resources[CommonHelper.SUPPORT_AGENT_NOT_AVAILABLE].ToString(), HyperlinkID.DefaultHyperlinkCommand);
-
-                    EndSessionCommand.EndSession();
-                }
             }
             catch (Exception ex)
             {
