@@ -48,7 +48,7 @@ namespace QuaneVik.ViewModels.Commands
                     MonitorNumber = 1;
                     switch (Key)
                     {
-                        case VirtualMonitorCommands.RemoveAllVirtualMonitor:
+                        case VirtualMonitorCommands.RemoveVirtualMonitor:
                             HandleAreYouSureDialog();
                             break;
                         case VirtualMonitorCommands.AddVirtualMonitor:

@@ -61,7 +61,7 @@ namespace QuaneVik.ViewModels.Commands
 					OpenFileDialog.Filter = "Supported Scripts|" + supported_scripts;
 
 					if (OpenFileDialog.ShowDialog() != true)
-						await Task.Delay(0);
+						return;
 					ExecutableScript = new ExecutableScript(OpenFileDialog.FileName);
 					if (!ExecutableScript.IsValidFile(true))
 					{

@@ -50,7 +50,7 @@ namespace QuaneVik.ViewModels.Commands
                 SetAreYouSureDialogType((PowerOptionsCommands)parameter);
 
                 if (LicenseManager.CheckIfFeatureAvailable(FeaturesList.PowerOptions) &&
-                    RemoteControlDetails.CheckIfControlAvailable())
+                    RemoteControlDetails.CheckIfControlAvailable(true))
                 {
                     // Are you sure Dialog
                     if (!ElevateToAdminModeDetails.IsAssistRunningAsService)

@@ -171,7 +171,7 @@ namespace QuaneVik.ViewModels.Commands
             {
                 await System.Threading.Tasks.Task.Delay(0);
 
-                if (RemoteControlDetails.CheckIfControlAvailable())
+                if (RemoteControlDetails.CheckIfControlAvailable(true))
                 {
 
                     string MenuOption = GetQuickLaunchCommand(parameter);

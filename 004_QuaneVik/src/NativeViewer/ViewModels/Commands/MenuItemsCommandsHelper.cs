@@ -94,7 +94,7 @@ namespace QuaneVik.ViewModels.Commands
                 InviteTechnicianSendInviteCommand.TrackFeature += CommandBaseTrackFeature;
                 InviteTechnicianCommand = new InviteTechnicianCommand(MainViewModel.LicenseManager, InviteTechnicianSendInviteCommand);
                 InviteTechnicianCommand.TrackFeature += CommandBaseTrackFeature;
-                ShareMyScreenCommand = new ShareMyScreenCommand(MainViewModel.FeatureDetailsHelper.RemoteControlDetails, MainViewModel.LicenseManager);
+                ShareMyScreenCommand = new ShareMyScreenCommand(MainViewModel.FeatureDetailsHelper.RemoteControlDetails, MainViewModel.LicenseManager, MainViewModel.SessionDetails);
                 ShareMyScreenCommand.TrackFeature += CommandBaseTrackFeature;
                 SendCADCommand = new SendCtrlAltDelCommand(MainViewModel.FeatureDetailsHelper.RemoteControlDetails, MainViewModel.LicenseManager, MainViewModel.FeatureDetailsHelper.ElevateToAdminModeDetails);
                 SendCADCommand.TrackFeature += CommandBaseTrackFeature;

@@ -102,7 +102,7 @@ namespace QuaneVik.Models.FeatureDetails
                     this.CanIShowThisFeature = false;
                     return;
                 }
-                if (ServerProperties.ClipboardSetting == ClipboardSettings.EnableClipboard || ServerProperties.ClipboardSetting == ClipboardSettings.AllowViewerToAgentClipboard)
+                if (ServerProperties.ClipboardSetting == ClipboardSettings.AllowTwoWayClipboard || ServerProperties.ClipboardSetting == ClipboardSettings.AllowViewerToAgentClipboard)
                 {
                     this.CanIShowThisFeature = true;
                 }

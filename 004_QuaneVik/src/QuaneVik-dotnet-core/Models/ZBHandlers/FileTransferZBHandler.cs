@@ -139,7 +139,7 @@ namespace QuaneVik.Models.ZBHandlers
                         PermitRequested?.Invoke(FileID, FileName, UnitsConvertor.FormatBytes(FileSize), false);
                     });
                     // Show the dialog
-                    bool? DialogResult = new ReceiveFilePermit(TransferedFileDetails.FullWritePath, UnitsConvertor.FormatBytes(FileSize), FileID)
+                    bool? DialogResult = new ReceiveFilePermit(FileName, UnitsConvertor.FormatBytes(FileSize), FileID)
                     {
                         Owner = Application.Current.MainWindow
                     }.ShowDialog();
@@ -253,7 +253,7 @@ namespace QuaneVik.Models.ZBHandlers
                     if (ZBProtocol[DataIndex] == 10)
                     {
                         // Check if this is file transfer end identifier
-                        if (Encoding.ASCII.GetString(ZBProtocol.GetRange(OffSetIndex + 1, 9).ToArray()).StartsWith(ProtocolDefinitions.ZB_END_FT))
+                        if (Encoding.ASCII.GetString(ZBProtocol.GetRange(OffSetIndex, 9).ToArray()).StartsWith(ProtocolDefinitions.ZB_END_FT))
                         {
                             // End identifier, return
                             return;
@@ -263,8 +263,8 @@ namespace QuaneVik.Models.ZBHandlers
                             // Parse the protocol
                             string[] ProtocolSplit = Encoding.ASCII.GetString(ZBProtocol.GetRange(OffSetIndex, DataIndex).ToArray()).Split(' ');
                             // Get the file ID
-                            int FileID;
-                            _ = int.TryParse(ProtocolSplit[4], out FileID);
+                            long FileID;
+                            _ = long.TryParse(ProtocolSplit[4], out FileID);
                             // Get part size
                             long ZBSize;
                             _ = long.TryParse(ProtocolSplit[1], out ZBSize);

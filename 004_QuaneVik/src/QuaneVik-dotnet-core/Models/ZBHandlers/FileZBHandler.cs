@@ -88,7 +88,7 @@ namespace QuaneVik.Models.ZBHandlers
                         if (ZBProtocol[DataIndex] == 10)
                         {
                             // Check if this is file transfer end identifier
-                            if (Encoding.ASCII.GetString(ZBProtocol.GetRange(OffSetIndex + 1, 9).ToArray()).StartsWith(ProtocolDefinitions.ZB_END_FT))
+                            if (Encoding.ASCII.GetString(ZBProtocol.GetRange(OffSetIndex, 9).ToArray()).StartsWith(ProtocolDefinitions.ZB_END_FT))
                             {
                                 // End identifier, return
                                 return;
@@ -112,8 +112,8 @@ namespace QuaneVik.Models.ZBHandlers
                                 else
                                 {
                                     // Get the file ID
-                                    int FileID;
-                                    _ = int.TryParse(ProtocolSplit[4], out FileID);
+                                    long FileID;
+                                    _ = long.TryParse(ProtocolSplit[4], out FileID);
                                     // Check if file ID exists in remote print
                                     if (RemotePrintZBHandler.PrintFileDictionary.ContainsKey(FileID))
                                     {

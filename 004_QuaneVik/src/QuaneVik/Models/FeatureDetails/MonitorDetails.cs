@@ -145,7 +145,7 @@ namespace QuaneVik.Models.FeatureDetails
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
         }
 
@@ -165,7 +165,7 @@ namespace QuaneVik.Models.FeatureDetails
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
         }
 
@@ -181,7 +181,7 @@ namespace QuaneVik.Models.FeatureDetails
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
         }
 
@@ -196,7 +196,7 @@ namespace QuaneVik.Models.FeatureDetails
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
         }
 
@@ -275,7 +275,7 @@ namespace QuaneVik.Models.FeatureDetails
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
 
         }
@@ -311,7 +311,7 @@ namespace QuaneVik.Models.FeatureDetails
             catch (Exception ex)
             {
                 Logger.Instance?.Debug(MonitorResolutionList ?? "");
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
         }
 
@@ -353,7 +353,7 @@ namespace QuaneVik.Models.FeatureDetails
             catch (Exception ex)
             {
                 Logger.Instance?.Debug(MonitorDetailsJson ?? "");
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
         }
 
@@ -365,7 +365,7 @@ namespace QuaneVik.Models.FeatureDetails
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
         }
 
@@ -394,7 +394,7 @@ namespace QuaneVik.Models.FeatureDetails
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
         }
 
@@ -410,7 +410,7 @@ namespace QuaneVik.Models.FeatureDetails
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
             return false;
         }
@@ -431,7 +431,7 @@ namespace QuaneVik.Models.FeatureDetails
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
             return false;
         }
@@ -444,7 +444,7 @@ namespace QuaneVik.Models.FeatureDetails
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
         }
 
@@ -458,7 +458,7 @@ namespace QuaneVik.Models.FeatureDetails
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
         }
         private void SetVirtualMonitorNotifyFlag()
@@ -474,7 +474,7 @@ namespace QuaneVik.Models.FeatureDetails
             }
             catch(Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
         }
 
@@ -490,7 +490,7 @@ namespace QuaneVik.Models.FeatureDetails
             }
             catch (Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
         }
         #endregion
@@ -517,7 +517,7 @@ namespace QuaneVik.Models.FeatureDetails
             }
             catch(Exception ex)
             {
-                CrashHandlerUtil.Instance?.HandleCrash(ex, TermProc: true);
+                CrashHandlerUtil.Instance?.HandleCrash(ex, SendCrashReport: true);
             }
             return false;
         }

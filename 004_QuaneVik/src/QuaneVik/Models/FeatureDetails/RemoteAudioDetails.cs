@@ -10,7 +10,9 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
+using System.Management;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 using System.Windows;
 using QuaneVik.Models.AgentDetails;
 using QuaneVik.Models.SessionDetails;
@@ -140,7 +142,7 @@ namespace QuaneVik.Models.FeatureDetails
                 IsRemoteAudioActive = false;
                 if (AudioClientProcessID != 0)
                 {
-                    Message Message = new Message("", 0, IPCMessageType.COMMAND, IPCCommandCategory.ZA_AUDIO, AC_STOP_COMMAND, waitForAck: true, AudioClientProcessID);
+                    Message Message = new Message("", 0, IPCMessageType.COMMAND, IPCCommandCategory.ZA_AUDIO, AC_STOP_COMMAND, ack: true, AudioClientProcessID);
                     IPCDllServerUtil.SendMessage(Message);
                 }
             }
@@ -174,7 +176,7 @@ namespace QuaneVik.Models.FeatureDetails
         {
             try
             {
-                Message Message = new Message("", 0, IPCMessageType.COMMAND, IPCCommandCategory.ZA_AUDIO, AC_PAUSE_COMMAND, waitForAck: true, AudioClientProcessID);
+                Message Message = new Message("", 0, IPCMessageType.COMMAND, IPCCommandCategory.ZA_AUDIO, AC_PAUSE_COMMAND, ack: true, AudioClientProcessID);
                 IPCDllServerUtil.SendMessage(Message);
             }
             catch (Exception ex)
@@ -207,7 +209,7 @@ namespace QuaneVik.Models.FeatureDetails
         {
             try
             {
-                Message Message = new Message("", 0, IPCMessageType.COMMAND, IPCCommandCategory.ZA_AUDIO, AC_RESUME_COMMAND, waitForAck: true, AudioClientProcessID);
+                Message Message = new Message("", 0, IPCMessageType.COMMAND, IPCCommandCategory.ZA_AUDIO, AC_RESUME_COMMAND, ack: true, AudioClientProcessID);
                 IPCDllServerUtil.SendMessage(Message);
             }
             catch (Exception ex)
@@ -363,7 +365,7 @@ namespace QuaneVik.Models.FeatureDetails
                 if (AudioClientProcessID != 0)
                 {
                     string text = FormRemoteAudioNetworkChangeDetails();
-                    Message message = new Message(text, text.Length, IPCMessageType.COMMAND, IPCCommandCategory.ZA_AUDIO, AC_NETWORK_CHANGE_COMMAND, waitForAck: true, AudioClientProcessID);
+                    Message message = new Message(text, text.Length, IPCMessageType.COMMAND, IPCCommandCategory.ZA_AUDIO, AC_NETWORK_CHANGE_COMMAND, ack: true, AudioClientProcessID);
                     IPCDllServerUtil.SendMessage(message);
                 }
             }
@@ -393,10 +395,10 @@ namespace QuaneVik.Models.FeatureDetails
                     { "iswin10below", (num < 10) ? "1" : "0" },
                     { "osversion", version.ToString() },
                     { "systemlanguage", CultureInfo.CurrentCulture.Name },
-                    { "gatewayport", ProxyDetector.ProxySettings.PortNumber.ToString() },
+                    { "gatewayport", new Uri("wss://" + SessionDetails.GatewayServer).Port.ToString() },
                     { "apptype", "VIEWER" },
                     { "webservername", SessionDetails.WebServer },
-                    { "webserverport", ProxyDetector.ProxySettings.PortNumber.ToString() },
+                    { "webserverport", new Uri("https://" + SessionDetails.WebServer).Port.ToString() },
                     { "sessionTypeContext", SessionDetails.IsSessionURS ? "URS" : "RS" },
                     { "authkey", SessionDetails.ClientToken },
                     { "gateway", SessionDetails.GatewayServer },
@@ -456,7 +458,7 @@ namespace QuaneVik.Models.FeatureDetails
             try
             {
                 string text = FormRemoteAudioConfDetails();
-                Message Message = new Message(text, text.Length, IPCMessageType.COMMAND, IPCCommandCategory.ZA_AUDIO, AC_INIT_COMMAND, waitForAck: true, AudioClientProcessID);
+                Message Message = new Message(text, text.Length, IPCMessageType.COMMAND, IPCCommandCategory.ZA_AUDIO, AC_INIT_COMMAND, ack: true, AudioClientProcessID);
                 IPCDllServerUtil.SendMessage(Message);
             }
             catch (Exception ex)
@@ -470,13 +472,13 @@ namespace QuaneVik.Models.FeatureDetails
             try
             {
                 JObject jObject = JObject.Parse(MessageReceived);
-                string text = CSharpUtils.JsonUtils.JsonUtils.ReadJsonStringValue(jObject, "messageContent");
-                IPCMessageType iPCMessageType = (IPCMessageType)CSharpUtils.JsonUtils.JsonUtils.ReadJsonIntValue(jObject, "messageType");
+                string text = CSharpUtils.JsonUtils.JsonUtils.ReadJsonStringValue(jObject, "messageContent", string.Empty);
+                IPCMessageType iPCMessageType = (IPCMessageType)CSharpUtils.JsonUtils.JsonUtils.ReadJsonIntValue(jObject, "messageType", (int)IPCMessageType.DEFAULT);
                 if (iPCMessageType == IPCMessageType.COMMAND)
                 {
-                    JObject jObject2 = CSharpUtils.JsonUtils.JsonUtils.ReadJsonObjectValue(jObject, "cmd");
-                    IPCCommandCategory iPCCommandCategory = (IPCCommandCategory)CSharpUtils.JsonUtils.JsonUtils.ReadJsonIntValue(jObject2, "commandCategory");
-                    string text2 = CSharpUtils.JsonUtils.JsonUtils.ReadJsonStringValue(jObject2, "commandVal");
+                    JObject jObject2 = CSharpUtils.JsonUtils.JsonUtils.ReadJsonObjectValue(jObject, "cmd", new JObject());
+                    IPCCommandCategory iPCCommandCategory = (IPCCommandCategory)CSharpUtils.JsonUtils.JsonUtils.ReadJsonIntValue(jObject2, "commandCategory", (int)IPCCommandCategory.DEFAULT);
+                    string text2 = CSharpUtils.JsonUtils.JsonUtils.ReadJsonStringValue(jObject2, "commandVal", string.Empty);
                     if (iPCCommandCategory != IPCCommandCategory.ZA_AUDIO)
                     {
                         Logger.Instance?.Error($"Unkonwn command category message received from audio client. IPCCommandCategory: {iPCCommandCategory}");
@@ -486,13 +488,13 @@ namespace QuaneVik.Models.FeatureDetails
                     {
                         case "ERROR_MSG":
                             {
-                                Message Message2 = new Message("AC_ERROR_MSG_SENT", "AC_ERROR_MSG_SENT".Length, IPCMessageType.ACK, IPCCommandCategory.ZA_AUDIO, "ERROR_MSG", waitForAck: false, AudioClientProcessID);
+                                Message Message2 = new Message("AC_ERROR_MSG_SENT", "AC_ERROR_MSG_SENT".Length, IPCMessageType.ACK, IPCCommandCategory.ZA_AUDIO, "ERROR_MSG", ack: false, AudioClientProcessID);
                                 IPCDllServerUtil.SendMessage(Message2);
                                 break;
                             }
                         case "RESTART":
                             {
-                                Message Message = new Message("AC_ERROR_MSG_SENT", "AC_ERROR_MSG_SENT".Length, IPCMessageType.ACK, IPCCommandCategory.ZA_AUDIO, "RESTART", waitForAck: false, AudioClientProcessID);
+                                Message Message = new Message("AC_ERROR_MSG_SENT", "AC_ERROR_MSG_SENT".Length, IPCMessageType.ACK, IPCCommandCategory.ZA_AUDIO, "RESTART", ack: false, AudioClientProcessID);
                                 IPCDllServerUtil.SendMessage(Message);
                                 StopAudioClientProcess();
                                 LaunchRemoteAudioProcess();
@@ -559,6 +561,42 @@ namespace QuaneVik.Models.FeatureDetails
             {
                 CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
+        }
+
+        /// <summary>
+        /// Audio endpoints (speakers, microphones) of this machine that the audio client can play to or capture from, as a JSON array of names
+        /// </summary>
+        public Task<string> GetVCDevicesAsync()
+        {
+            return Task.Run(() => GetDeviceNames("SELECT Name FROM Win32_PnPEntity WHERE PNPClass = 'AudioEndpoint'"));
+        }
+
+        /// <summary>
+        /// Sound devices installed in this machine, as a JSON array of names
+        /// </summary>
+        public Task<string> GetSystemDevicesAsync()
+        {
+            return Task.Run(() => GetDeviceNames("SELECT Name FROM Win32_SoundDevice"));
+        }
+
+        private string GetDeviceNames(string Query)
+        {
+            JArray DeviceNames = new JArray();
+            try
+            {
+                using (var Searcher = new ManagementObjectSearcher(Query))
+                {
+                    foreach (ManagementBaseObject Device in Searcher.Get())
+                    {
+                        DeviceNames.Add(Device["Name"]?.ToString() ?? string.Empty);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                CrashHandlerUtil.Instance?.HandleCrash(ex);
+            }
+            return DeviceNames.ToString(Formatting.None);
         }
 
         private void AgentDetails_AgentDetailsUpdated()

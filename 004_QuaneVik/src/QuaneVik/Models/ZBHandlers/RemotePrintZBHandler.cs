@@ -203,8 +203,8 @@ namespace QuaneVik.Models.ZBHandlers {
                             PrintQueue PrintQueue = PrintServer.GetPrintQueue(PrinterName);
 
                             JObject JsonObject = JObject.Parse(PrintConfig);
-                            int Orientation = JsonUtils.ReadJsonIntValue(JsonObject, "orientation");
-                            int Color = JsonUtils.ReadJsonIntValue(JsonObject, "color");
+                            int Orientation = JsonUtils.ReadJsonIntValue(JsonObject, "orientation", 0);
+                            int Color = JsonUtils.ReadJsonIntValue(JsonObject, "color", 0);
 
                             PrintTicket PrintTicket = PrintQueue.DefaultPrintTicket;
                             PrintTicket.PageOrientation = Orientation == 2 ? PageOrientation.Landscape : PageOrientation.Portrait;
@@ -246,7 +246,7 @@ namespace QuaneVik.Models.ZBHandlers {
                 {
                     if (ZBProtocol[i] == (byte)'\n')
                     {
-                        if (Encoding.ASCII.GetString(ZBProtocol.GetRange(IdStartIndex + 1, 9).ToArray()).StartsWith(ProtocolDefinitions.ZB_END_FT))
+                        if (Encoding.ASCII.GetString(ZBProtocol.GetRange(IdStartIndex, 9).ToArray()).StartsWith(ProtocolDefinitions.ZB_END_FT))
                         {
                             break;
                         }
@@ -257,7 +257,7 @@ namespace QuaneVik.Models.ZBHandlers {
                             break;
                         }
 
-                        int.TryParse(Parts[4], out int FileID);
+                        long.TryParse(Parts[4], out long FileID);
                         long.TryParse(Parts[1], out long Length);
                         long.TryParse(Parts[6], out long Part);
                         int.TryParse(Parts[7], out int Total);

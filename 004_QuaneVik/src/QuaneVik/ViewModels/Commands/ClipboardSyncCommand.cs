@@ -35,9 +35,9 @@ namespace QuaneVik.ViewModels.Commands
             try
             {
                 await Task.Delay(0);
-                if (LicenseManager.CheckIfFeatureAvailable(FeaturesList.ClipboardSupport) && RemoteControlDetails.CheckIfControlAvailable())
+                if (LicenseManager.CheckIfFeatureAvailable(FeaturesList.ClipboardSupport) && RemoteControlDetails.CheckIfControlAvailable(true))
                 {
-                    TrackFeatureEvent(StringConstants.EmptyString);
+                    TrackFeatureEvent(string.Empty);
                     Logger.Instance?.Info("ClipboardSyncCommand clicked");
                     if (ClipboardSyncDetails.IsClipboardSyncActive)
                         ClipboardSyncDetails.IsClipboardSyncActive = false;

@@ -51,7 +51,7 @@ namespace QuaneVik.ViewModels.Commands
             try
             {
                 await Task.Delay(0);
-                if (LicenseManager.CheckIfFeatureAvailable(FeaturesList.ElevateToAdminMode) && RemoteControlDetails.CheckIfControlAvailable())
+                if (LicenseManager.CheckIfFeatureAvailable(FeaturesList.ElevateToAdminMode) && RemoteControlDetails.CheckIfControlAvailable(true))
                 {
                     TrackFeatureEvent();
                     Logger.Instance?.Info("ElevateToAdminModeCommand clicked", nameof(Execute));

@@ -32,7 +32,7 @@ namespace QuaneVik.ViewModels.Commands
         {
             try
             {
-                TrackFeatureEvent(StringConstants.EmptyString);
+                TrackFeatureEvent(string.Empty);
                 Logger.Instance?.Debug("Network Statistics clicked");
                 ShowNetworkStatistics();
                 await Task.Delay(0);

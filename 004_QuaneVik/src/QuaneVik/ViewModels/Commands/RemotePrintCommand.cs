@@ -58,7 +58,7 @@ namespace QuaneVik.ViewModels.Commands
             try
             {
                 await Task.Delay(0);
-                if (LicenseManager.CheckIfFeatureAvailable(FeaturesList.RemotePrint) && RemoteControlDetails.CheckIfControlAvailable())
+                if (LicenseManager.CheckIfFeatureAvailable(FeaturesList.RemotePrint) && RemoteControlDetails.CheckIfControlAvailable(true))
                 {
                     TrackFeatureEvent();
                     Logger.Instance?.Info("Remote print clicked", nameof(Execute));

@@ -37,7 +37,7 @@ namespace QuaneVik.ViewModels.Commands
             try
             {
                 await Task.Delay(0);
-                TrackFeatureEvent(StringConstants.EmptyString);
+                TrackFeatureEvent(string.Empty);
                 Logger.Instance?.Info("Saving session notes clicked");
                 string strContent = JsonConvert.SerializeObject(new JObject()
                 {
@@ -52,7 +52,7 @@ namespace QuaneVik.ViewModels.Commands
                 if (HttpResponseCode != 200)
                     NotificationService.ShowNewNotification(NotificationSeverity.Failure, Application.Current.Resources["CouldNotSaveSessionNotes"].ToString(), Application.Current.Resources["TryAgain"].ToString(), this);
                 else
-                    NotificationService.ShowNewNotification(NotificationSeverity.Success, Application.Current.Resources["SessionNotesSavedSuccessfully"].ToString(), StringConstants.EmptyString, null);
+                    NotificationService.ShowNewNotification(NotificationSeverity.Success, Application.Current.Resources["SessionNotesSavedSuccessfully"].ToString(), string.Empty, null);
             }
             catch(Exception e)
             {

@@ -117,7 +117,7 @@ namespace QuaneVik.ViewModels.Commands
                 Logger.Instance?.Fatal("Fatal Error: " 
                                                       + e.StackTrace + "\nErrorMessage: " + e.Message,
                                                         nameof(GetCurrentImageBitmap));
-                return new Bitmap(0, 0);
+                return null;
             }
         }
 
@@ -150,7 +150,7 @@ namespace QuaneVik.ViewModels.Commands
         {
             try
             {
-                if (LicenseManager.CheckIfFeatureAvailable(FeaturesList.TakeScreenShot) && RemoteControlDetails.CheckIfControlAvailable())
+                if (LicenseManager.CheckIfFeatureAvailable(FeaturesList.TakeScreenShot) && RemoteControlDetails.CheckIfControlAvailable(true))
                 {
                     if (!UserConsent.CanExecuteAction())
                     {
@@ -184,7 +184,10 @@ namespace QuaneVik.ViewModels.Commands
                         {
                             window.Show();
                         }
-                        TakeScreenshot();
+                        if (Image != null)
+                        {
+                            TakeScreenshot();
+                        }
                     });
                 }
             }

@@ -41,7 +41,7 @@ namespace QuaneVik.ViewModels.Commands
                 await Task.Delay(0);
                 if(LicenseManager.CheckIfFeatureAvailable(FeaturesList.SessionNotes))
                 {
-                    TrackFeatureEvent(StringConstants.EmptyString);
+                    TrackFeatureEvent(string.Empty);
                     Logger.Instance?.Info("Session notes clicked");
                     SessionNotes sessionNotes;
 

@@ -6,6 +6,7 @@ using QuaneVik.Models.FeatureDetails;
 using QuaneVik.Models.PermissionsManager;
 using QuaneVik.Services.Notifications;
 using HyperlinkID = QuaneVik.Services.Notifications.HyperlinkID;
+using CrashHandlerUtil = CSharpUtils.CrashHandlerUtil;
 
 namespace QuaneVik.ViewModels.Commands
 {
@@ -53,7 +54,7 @@ namespace QuaneVik.ViewModels.Commands
             }
             catch (Exception ex)
             {
-                _ = CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
         public override async void Execute(object parameter)
@@ -74,7 +75,7 @@ namespace QuaneVik.ViewModels.Commands
                     if (BlackenScreenDetails.IsBlackenScreenActive)
                     {
                         TrackFeatureEvent("UnblankScreen");
-                        _ = CSharpUtils.Logger.Logger.Instance?.Info("Unblank screen clicked");
+                        CSharpUtils.Logger.Logger.Instance?.Info("Unblank screen clicked");
                         _ = ProtocolHandler.SendProtocolToGateway(QuaneVik.Resources.ProtocolDefinitions.FWD_BLACKEN_MONITOR + " " + 0);
                     }
                     else
@@ -82,7 +83,7 @@ namespace QuaneVik.ViewModels.Commands
                         if (UserConsent.CanExecuteAction())
                         {
                             TrackFeatureEvent("BlackenScreen");
-                            _ = CSharpUtils.Logger.Logger.Instance?.Info("Blacken screen clicked");
+                            CSharpUtils.Logger.Logger.Instance?.Info("Blacken screen clicked");
                             _ = ProtocolHandler.SendProtocolToGateway(QuaneVik.Resources.ProtocolDefinitions.FWD_BLACKEN_MONITOR + " " + 1);
                         }
                         else
@@ -94,7 +95,7 @@ namespace QuaneVik.ViewModels.Commands
             }
             catch (Exception ex)
             {
-                _ = CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
     }

@@ -4,6 +4,7 @@ using System.Windows;
 using QuaneVik.Models.FeatureDetails;
 using QuaneVik.Models.PermissionsManager;
 using QuaneVik.Services.Notifications;
+using CrashHandlerUtil = CSharpUtils.CrashHandlerUtil;
 
 namespace QuaneVik.ViewModels.Commands
 {
@@ -49,7 +50,7 @@ namespace QuaneVik.ViewModels.Commands
             }
             catch (Exception ex)
             {
-                _ = CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
@@ -73,7 +74,7 @@ namespace QuaneVik.ViewModels.Commands
                     if (RemoteInputDetails.IsDisableRemoteInputActive)
                     {
                         TrackFeatureEvent("EnableRemoteInput");
-                        _ = CSharpUtils.Logger.Logger.Instance?.Info("Enable remote input clicked");
+                        CSharpUtils.Logger.Logger.Instance?.Info("Enable remote input clicked");
                         _ = CSharpUtils.WebSocketUtils.ProtocolHandlers.ProtocolHandler.SendProtocolToGateway(
                             QuaneVik.Resources.ProtocolDefinitions.FWD_BLOCK_INPUT + " " + 0);
                     }
@@ -82,7 +83,7 @@ namespace QuaneVik.ViewModels.Commands
                         if (UserConsent.CanExecuteAction())
                         {
                             TrackFeatureEvent("DisableRemoteInput");
-                            _ = CSharpUtils.Logger.Logger.Instance?.Info("Disable remote input clicked");
+                            CSharpUtils.Logger.Logger.Instance?.Info("Disable remote input clicked");
                             _ = CSharpUtils.WebSocketUtils.ProtocolHandlers.ProtocolHandler.SendProtocolToGateway(
                                 QuaneVik.Resources.ProtocolDefinitions.FWD_BLOCK_INPUT + " " + 1);
                         }
@@ -95,7 +96,7 @@ namespace QuaneVik.ViewModels.Commands
             }
             catch (Exception ex)
             {
-                _ = CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
     }

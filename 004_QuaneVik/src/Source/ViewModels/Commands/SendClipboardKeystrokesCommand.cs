@@ -7,6 +7,7 @@ using QuaneVik.Models.PermissionsManager;
 using QuaneVik.Models.ServerProperties;
 using QuaneVik.Services.Notifications;
 using QuaneVik.Services.Thread;
+using CrashHandlerUtil = CSharpUtils.CrashHandlerUtil;
 
 namespace QuaneVik.ViewModels.Commands
 {
@@ -41,7 +42,7 @@ namespace QuaneVik.ViewModels.Commands
             }
             catch (Exception ex)
             {
-                _ = CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
@@ -71,24 +72,24 @@ namespace QuaneVik.ViewModels.Commands
                 if (LicenseManager.CheckIfFeatureAvailable(FeaturesList.ClipboardSupport) && RemoteControlDetails.CheckIfControlAvailable(true))
                 {
                     TrackFeatureEvent("");
-                    _ = CSharpUtils.Logger.Logger.Instance?.Info("Send clipboard keystrokes clicked");
-                    if (ServerProperties.ClipboardSetting != ClipboardSettings.AllowBidirectionalClipboard
+                    CSharpUtils.Logger.Logger.Instance?.Info("Send clipboard keystrokes clicked");
+                    if (ServerProperties.ClipboardSetting != ClipboardSettings.AllowTwoWayClipboard
                         && ServerProperties.ClipboardSetting != ClipboardSettings.AllowViewerToAgentClipboard)
                     {
-                        _ = CSharpUtils.Logger.Logger.Instance?.Info("Clipboard permission to paste is not available.");
+                        CSharpUtils.Logger.Logger.Instance?.Info("Clipboard permission to paste is not available.");
                         return;
                     }
                     string ClipboardText = DelegateThread.PerformAsUIThread(() => ClipboardService.GetTextFromClipboard());
                     if (string.IsNullOrEmpty(ClipboardText) || ClipboardText.Length <= 0)
                     {
-                        _ = CSharpUtils.Logger.Logger.Instance?.Info("Send clipboard keystrokes is empty.");
+                        CSharpUtils.Logger.Logger.Instance?.Info("Send clipboard keystrokes is empty.");
                         return;
                     }
                     if (ClipboardText.Length > 250)
                     {
 
                         NotificationService.ShowNewNotification(NotificationSeverity.Success, Application.Current.Resources["Notify.ClipboardKeystrokesLimitExceeded"].ToString());
-                        _ = CSharpUtils.Logger.Logger.Instance?.Info("Send clipboard keystrokes limit exceeded.");
+                        CSharpUtils.Logger.Logger.Instance?.Info("Send clipboard keystrokes limit exceeded.");
                         return;
                     }
 
@@ -101,7 +102,7 @@ namespace QuaneVik.ViewModels.Commands
             }
             catch (Exception ex)
             {
-                _ = CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
     }

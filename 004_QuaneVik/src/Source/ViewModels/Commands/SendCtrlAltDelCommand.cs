@@ -5,6 +5,7 @@ using System.Windows;
 using QuaneVik.Models.FeatureDetails;
 using QuaneVik.Models.PermissionsManager;
 using QuaneVik.Services.Notifications;
+using CrashHandlerUtil = CSharpUtils.CrashHandlerUtil;
 
 namespace QuaneVik.ViewModels.Commands
 {
@@ -39,7 +40,7 @@ namespace QuaneVik.ViewModels.Commands
             }
             catch (Exception ex)
             {
-                _ = CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
@@ -56,13 +57,13 @@ namespace QuaneVik.ViewModels.Commands
                         return;
                     }
                     TrackFeatureEvent("");
-                    _ = CSharpUtils.Logger.Logger.Instance?.Info("Send CtrlAltDel clicked");
+                    CSharpUtils.Logger.Logger.Instance?.Info("Send CtrlAltDel clicked");
                     _ = ProtocolHandler.SendProtocolToGateway(QuaneVik.Resources.ProtocolDefinitions.FWD_CAD);
                 }
             }
             catch (Exception ex)
             {
-                _ = CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
@@ -77,7 +78,7 @@ namespace QuaneVik.ViewModels.Commands
             }
             catch (Exception ex)
             {
-                _ = CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
     }

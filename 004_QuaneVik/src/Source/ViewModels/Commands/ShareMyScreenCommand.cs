@@ -5,6 +5,10 @@ using System.Windows;
 using QuaneVik.Dialogs;
 using QuaneVik.Models.FeatureDetails;
 using QuaneVik.Models.PermissionsManager;
+using QuaneVik.Models.SessionDetails;
+using QuaneVik.Resources;
+using CSharpUtils.WebSocketUtils.ProtocolHandlers;
+using CrashHandlerUtil = CSharpUtils.CrashHandlerUtil;
 
 namespace QuaneVik.ViewModels.Commands
 {
@@ -27,20 +31,27 @@ namespace QuaneVik.ViewModels.Commands
             get;
         }
 
+        private SessionDetails SessionDetails
+        {
+            get;
+        }
+
         public ShareMyScreenCommand(
             RemoteControlDetails RemoteControlDetails,
-            LicenseManager LicenseManager
+            LicenseManager LicenseManager,
+            SessionDetails SessionDetails
         )
         {
             try
             {
                 this.RemoteControlDetails = RemoteControlDetails;
                 this.LicenseManager = LicenseManager;
+                this.SessionDetails = SessionDetails;
                 UserConfirmedYes = new UserConfirmedYesCommand();
             }
             catch (Exception ex)
             {
-                _ = CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
         public override async void Execute(object parameter)
@@ -55,7 +66,7 @@ namespace QuaneVik.ViewModels.Commands
             }
             catch (Exception ex)
             {
-                _ = CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
@@ -75,7 +86,7 @@ namespace QuaneVik.ViewModels.Commands
             }
             catch (Exception ex)
             {
-                _ = CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
@@ -87,7 +98,7 @@ namespace QuaneVik.ViewModels.Commands
             }
             catch (Exception ex)
             {
-                _ = CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
             return null;
         }
@@ -103,7 +114,7 @@ namespace QuaneVik.ViewModels.Commands
             }
             catch (Exception ex)
             {
-                _ = CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
@@ -118,17 +129,19 @@ namespace QuaneVik.ViewModels.Commands
 
                 AreYouSure.AreYouSureUserConfirmedYes -= AreYouSure_AreYouSureUserConfirmedYes;
                 TrackFeatureEvent("");
-                _ = CSharpUtils.Logger.Logger.Instance?.Info("Share my screen clicked");
+                CSharpUtils.Logger.Logger.Instance?.Info("Share my screen clicked");
                 SendShareMyScreenCommand();
             }
             catch (Exception ex)
             {
-                _ = CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
             }
         }
 
         private void SendShareMyScreenCommand()
         {
+            // Asks the customer to take over the viewing role (the request ShareMyScreenDetails answers with REJECTED when it is received here)
+            _ = ProtocolHandler.SendProtocolToGateway(ProtocolDefinitions.ACT_ROLE_CHANGE + " " + ProtocolDefinitions.CMD_REQUEST + " " + SessionDetails.ClientID);
         }
     }
 }

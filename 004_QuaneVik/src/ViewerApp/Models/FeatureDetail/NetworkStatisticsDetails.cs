@@ -130,7 +130,7 @@ namespace QuaneVik.Models.FeatureDetails
         {
             try
             {
-                AgentDetails.AgentDetailsUpdated -= RequestNerdStats;
+                AgentDetails.AgentDetailsUpdated -= AgentDetails_AgentDetailsUpdated;
 
                 RequestNerdStats();
             }

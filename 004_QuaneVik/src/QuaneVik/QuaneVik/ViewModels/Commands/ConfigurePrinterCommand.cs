@@ -36,7 +36,7 @@ namespace QuaneVik.ViewModels.Commands
 				await Task.Delay(0);
 
 				// If remote control is available
-				if (RemoteControlDetails.CheckIfControlAvailable())
+				if (RemoteControlDetails.CheckIfControlAvailable(true))
 				{
 					// Track feature event
 					TrackFeatureEvent();

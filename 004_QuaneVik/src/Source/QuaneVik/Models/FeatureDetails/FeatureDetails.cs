@@ -314,7 +314,7 @@ namespace QuaneVik.Models.FeatureDetails
                     for (int i = 0; i < MonitorDetailsJsonArray.Count; i++)
                     {
                         JObject MonitorObject = (JObject)MonitorDetailsJsonArray[i];
-                        IsVirtualMonitorPresent = (IsVirtualMonitorPresent || JsonUtils.ReadJsonBoolValue(MonitorObject, "virtual_monitor"));
+                        IsVirtualMonitorPresent = (IsVirtualMonitorPresent || JsonUtils.ReadJsonBoolValue(MonitorObject, "virtual_monitor", false));
                         if (IsVirtualMonitorPresent)
                         {
                             break;
@@ -721,7 +721,7 @@ namespace QuaneVik.Models.FeatureDetails
             try
             {
                 if (!IsClipboardSyncActive ||
-                    (ServerProperties.ClipboardSetting != ClipboardSettings.Both &&
+                    (ServerProperties.ClipboardSetting != ClipboardSettings.AllowTwoWayClipboard &&
                     ServerProperties.ClipboardSetting != ClipboardSettings.AllowAgentToViewerClipboard))
                 {
                     return;
@@ -782,7 +782,7 @@ namespace QuaneVik.Models.FeatureDetails
                     return;
                 }
 
-                CanIShowThisFeature = (ServerProperties.ClipboardSetting == ClipboardSettings.Both ||
+                CanIShowThisFeature = (ServerProperties.ClipboardSetting == ClipboardSettings.AllowTwoWayClipboard ||
                     ServerProperties.ClipboardSetting == ClipboardSettings.AllowViewerToAgentClipboard);
             }
             catch (Exception e)

@@ -250,7 +250,7 @@ namespace QuaneVik.ViewModels.Commands
             try
             {
                 await Task.Delay(0);
-                if (RemoteControlDetails.CheckIfControlAvailable())
+                if (RemoteControlDetails.CheckIfControlAvailable(true))
                 {
                     TrackFeatureEvent();
                     Logger.Instance?.Info("Apply credentials clicked");

@@ -35,7 +35,7 @@ namespace QuaneVik.ViewModels.Commands
             try
             {
                 await Task.Delay(0);
-                if (RemoteControlDetails.CheckIfControlAvailable())
+                if (RemoteControlDetails.CheckIfControlAvailable(true))
                 {
                     TrackFeatureEvent();
                     Logger.Instance?.Info("Prompt request credentials at customer end clicked");
