@@ -140,8 +140,15 @@ namespace QuaneVik.ViewModels.Commands
 
         private void SendShareMyScreenCommand()
         {
-            // Asks the customer to take over the viewing role (the request ShareMyScreenDetails answers with REJECTED when it is received here)
-            _ = ProtocolHandler.SendProtocolToGateway(ProtocolDefinitions.ACT_ROLE_CHANGE + " " + ProtocolDefinitions.CMD_REQUEST + " " + SessionDetails.ClientID);
+            try
+            {
+                // The role change request that ShareMyScreenDetails rejects when the other side sends it
+                _ = ProtocolHandler.SendProtocolToGateway(ProtocolDefinitions.ACT_ROLE_CHANGE + " " + ProtocolDefinitions.CMD_REQUEST + " " + SessionDetails.ClientID);
+            }
+            catch (Exception ex)
+            {
+                CrashHandlerUtil.CrashHandlerUtil.Instance?.HandleCrash(ex);
+            }
         }
     }
 }

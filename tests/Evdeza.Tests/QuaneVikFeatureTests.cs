@@ -1,0 +1,28 @@
+using System.IO;
+using CSharpUtils.FileUtils;
+using QuaneVik.Models.ZBHandlers;
+using Xunit;
+
+namespace Evdeza.Tests
+{
+    // Needs the ProjectReference to QuaneVik.csproj. Mono has no WPF and refuses to compile any method whose body names a WPF type,
+    // so the ZB data paths (HandleFileZB of the three handlers read Application.Current.Resources) cannot run here; the print permit can.
+    public class RemotePrintZBHandlerTests
+    {
+        [Fact]
+        public void APrintPermitRegistersTheDocumentUnderItsFileId()
+        {
+            var Handler = new RemotePrintZBHandler(null);
+            long FileID = 5000000000; // beyond int
+
+            // FT PERMIT PRN <requester> <file id> <size> <name> (tokens 7-9 unread) <print configuration>
+            Handler.HandlePermitProtocol($"FT PERMIT PRN 77 {FileID} 2048 Quarterly%20report.xps - - - %7B%22orientation%22%3A2%7D");
+
+            var Details = Handler.PrintFileDictionary[FileID];
+            Assert.Equal("Quarterly report.xps", Details.FileName);
+            Assert.Equal(2048, Details.TotalSize);
+            Assert.Equal("{\"orientation\":2}", Details.PrintConfiguration);
+            Assert.Equal(Path.Combine(FileHandler.DownloadsDirectoryPath, FileID + ".xps"), Details.FullWritePath);
+        }
+    }
+}
