@@ -1,5 +1,3 @@
-#if QUANEVIK
-// Needs a reference to 004_QuaneVik/QuaneVik.csproj and the QUANEVIK constant (the app compiles only once all of its parts are in).
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using CSharpUtils.WebSocketUtils.ProtocolHandlers;
@@ -67,4 +65,3 @@ namespace Evdeza.Tests
         }
     }
 }
-#endif

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Evdeza.Tests
 {
-    // Needs the ProjectReference to QuaneVik.csproj. Mono has no WPF and refuses to compile any method whose body names a WPF type,
+    // Mono has no WPF and refuses to compile any method whose body names a WPF type,
     // so the ZB data paths (HandleFileZB of the three handlers read Application.Current.Resources) cannot run here; the print permit can.
     public class RemotePrintZBHandlerTests
     {
