@@ -35,10 +35,10 @@ namespace QuaneVik.Views.Converters
         {
             try
             {
-                // Check if the value is a DrawingImage and equals the GiveUpControlDrawingImage
-                if (value is DrawingImage image && image == System.Windows.Application.Current.Resources["GiveUpControlDrawingImage"])
+                // Check if the value is a DrawingImage and equals the ChatNotifyDrawingImage
+                if (value is DrawingImage image && image == System.Windows.Application.Current.Resources["ChatNotifyDrawingImage"])
                 {
-                    // Return true since the current image corresponds to the GiveUpControlDrawingImage
+                    // Return true since the current image corresponds to the ChatNotifyDrawingImage
                     return true;
                 }
                 // Return false if the value does not match the expected DrawingImage

@@ -35,8 +35,8 @@ namespace QuaneVik.Views.Converters
         {
             try
             {
-                // Check if the value is a ResourceDictionary and equals the GiveUpControlHeader
-                if (value is ResourceDictionary header && header == System.Windows.Application.Current.Resources["GiveUpControlHeader"])
+                // Check if the value is a header string and equals the GiveUpControlHeader
+                if (value is string header && header == System.Windows.Application.Current.Resources["GiveUpControlHeader"] as string)
                 {
                     return true;
                 }

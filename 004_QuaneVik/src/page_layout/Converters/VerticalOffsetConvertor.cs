@@ -26,7 +26,7 @@ namespace QuaneVik.Views.Converters
         {
             try
             {
-                return System.Convert.ToDouble(value) * 2 + 20;
+                return (System.Convert.ToDouble(value) + 20) * 2;
             }
             catch (Exception ex)
             {
