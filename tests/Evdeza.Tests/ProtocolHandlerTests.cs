@@ -86,6 +86,17 @@ namespace Evdeza.Tests
         }
 
         [Fact]
+        public void ALineHandedOverAloneReachesTheConsumerOfItsOwnKey()
+        {
+            var startTime = new Consumer();
+            protocolHandler.RegisterToProtocol("START_TIME", startTime);
+
+            protocolHandler.HandleProtocol("START_TIME 0");
+
+            Assert.Equal("START_TIME 0 | 0", NextCall(startTime));
+        }
+
+        [Fact]
         public void ABinaryZBFrameReachesHandleBinaryProtocol()
         {
             Assert.Equal(Init, NextLine());

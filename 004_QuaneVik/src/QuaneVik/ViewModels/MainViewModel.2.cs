@@ -130,6 +130,7 @@ namespace QuaneVik.ViewModels
                 ProtocolHandler.RegisterToProtocol(ProtocolDefinitions.FWD_ERROR_IMG_ACCESS_DENIED_ON_RDP, this);
                 ProtocolHandler.RegisterToProtocol(ProtocolDefinitions.FWD_REBOOT_STATUS_INITIATED, this);
                 ProtocolHandler.RegisterToProtocol(ProtocolDefinitions.FWD_REBOOT_STATUS_RECONNECTED, this);
+                ProtocolHandler.RegisterToProtocol(ProtocolDefinitions.FWD_APPLICATION_SHARING, this);
                 ProtocolHandler.RegisterToProtocol(ProtocolDefinitions.INIT_DISCONNECTED, this);
                 ProtocolHandler.RegisterToProtocol(ProtocolDefinitions.INIT_INVALID, this);
                 ProtocolHandler.RegisterToProtocol(ProtocolDefinitions.ZP2_IDLE_TIMEOUT, this);

@@ -405,6 +405,11 @@ namespace CSharpUtils.WebSocketUtils.ProtocolHandlers
             }
         }
 
+        /// <summary>
+        /// Hands a whole line to the consumers registered for its own key.
+        /// </summary>
+        public void HandleProtocol(string Protocol) => HandleProtocol(Protocol, Protocol);
+
         protected override void Dispose(bool FreeManagedResources)
         {
             try
