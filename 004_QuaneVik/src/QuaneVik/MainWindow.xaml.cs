@@ -438,6 +438,7 @@ namespace QuaneVik
             try
             {
                 IsSessionDetailsPopupVisible = true;
+                this.MainViewModel?.MenuItemsCommandsHelper.GetDeviceDetailsCommand.Execute(null);
             }
             catch (Exception Ex)
             {

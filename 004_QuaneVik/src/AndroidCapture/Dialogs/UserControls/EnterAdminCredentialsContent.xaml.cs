@@ -43,6 +43,8 @@ namespace QuaneVik.Dialogs.UserControls
                 CredentialsInCredentialManager = new Dictionary<string, JObject>();
 
                 this.CanShowChooseFromCredentialManager = CanShowChooseFromCredentialManager;
+                // The licence decides whether credentials may be chosen from the credential manager.
+                ChooseFromCredentialManagerButton.Visibility = CanShowChooseFromCredentialManager ? Visibility.Visible : Visibility.Collapsed;
                 this.ChooseFromCredentialManagerCommand = ChooseFromCredentialManagerCommand;
                 this.ApplyCredentialsCommand = ApplyCredentialsCommand;
                 this.PromptAtCustomerEndCommand = PromptAtCustomerEndCommand;
