@@ -18,14 +18,15 @@ namespace ScriptLauncher
             {
                 X509Certificate2 parentCertificate = new X509Certificate2(parentProcessPath);
                 X509Certificate2 currentCertificate = new X509Certificate2(currentProcessPath);
-                if (parentCertificate.Verify())
+                if (parentCertificate.Verify() && currentCertificate.Verify())
                 {
                     string parentSerialNo = parentCertificate.SerialNumber;
                     string parentIssuer = parentCertificate.SubjectName.Name;
                     string currentSerialNo = currentCertificate.SerialNumber;
                     string currentIssuer = currentCertificate.SubjectName.Name;
 
-                    if (parentSerialNo.Equals(currentSerialNo, StringComparison.OrdinalIgnoreCase))
+                    if (parentSerialNo.Equals(currentSerialNo, StringComparison.OrdinalIgnoreCase)
+                        && parentCertificate.Issuer.Equals(currentCertificate.Issuer, StringComparison.Ordinal))
                     {
                         log.Info(string.Format("valid exe."));
                         cNtMatched = true;
@@ -202,13 +203,14 @@ namespace ScriptLauncher
                 }
 
                 // Read output and error streams
+                var errorTask = process.StandardError.ReadToEndAsync();
                 string output = process.StandardOutput.ReadToEnd();
                 if (!string.IsNullOrEmpty(output))
                 {
                     log.Info(string.Format("Standard Output: {0}", output));
                 }
 
-                string error = process.StandardError.ReadToEnd();
+                string error = errorTask.Result;
                 if (!string.IsNullOrEmpty(error))
                 {
                     log.Info(string.Format("Standard Error: {0}", error));
