@@ -14,7 +14,7 @@ namespace CSharpUtils.FileUtils
         {
             try
             {
-                using (FileStream fileStream = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write))
+                using (FileStream fileStream = new FileStream(filePath, FileMode.Create, FileAccess.Write))
                 {
                     fileStream.Write(byteList.ToArray(), 0, byteList.Count);
                     fileStream.Close();
