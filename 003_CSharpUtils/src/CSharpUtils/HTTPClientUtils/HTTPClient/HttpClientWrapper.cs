@@ -209,13 +209,13 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
                             {
                                 using (StreamContent streamContent = new StreamContent(File.OpenRead(content)))
                                 {
-                                    byte[] byteData = await streamContent.ReadAsByteArrayAsync();
+                                    byte[] byteData = await streamContent.ReadAsByteArrayAsync().ConfigureAwait(false);
                                     using (ByteArrayContent fileContent = new ByteArrayContent(byteData))
                                     {
                                         fileContent.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse(postTypeStr);
                                         multipartFormData.Add(fileContent, Path.GetFileNameWithoutExtension(content), Path.GetFileName(content));
 
-                                        reqResponse = await httpClient.PostAsync(urlAdd, multipartFormData);
+                                        reqResponse = await httpClient.PostAsync(urlAdd, multipartFormData).ConfigureAwait(false);
                                     }
                                 }
                             }
@@ -224,12 +224,12 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
                         {
                             using (StreamContent streamContent = new StreamContent(File.OpenRead(content)))
                             {
-                                byte[] byteData = await streamContent.ReadAsByteArrayAsync();
+                                byte[] byteData = await streamContent.ReadAsByteArrayAsync().ConfigureAwait(false);
                                 using (ByteArrayContent fileContent = new ByteArrayContent(byteData))
                                 {
                                     string fileContentType = GetContentType(Path.GetFileName(content));
                                     fileContent.Headers.ContentType = System.Net.Http.Headers.MediaTypeHeaderValue.Parse(fileContentType);
-                                    reqResponse = await httpClient.PostAsync(urlAdd, fileContent);
+                                    reqResponse = await httpClient.PostAsync(urlAdd, fileContent).ConfigureAwait(false);
                                 }
                             }
                         }
@@ -442,7 +442,7 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
                 {
                     if (downloadProgressCallbackFnPtr != IntPtr.Zero)
                         SetCallback(downloadProgressCallbackFnPtr);
-                    string OutputFileName = string.IsNullOrEmpty(OutputFileNameWithExtension) ? Path.GetFileName(url) : OutputFileNameWithExtension;
+                    string OutputFileName = string.IsNullOrEmpty(OutputFileNameWithExtension) ? Path.GetFileName(url.Split('?', '#')[0]) : OutputFileNameWithExtension;
                     string DownloadFileFullPath;
                     if (String.IsNullOrEmpty(DestinationDir))
                     {
