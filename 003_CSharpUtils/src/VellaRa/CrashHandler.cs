@@ -620,8 +620,9 @@ namespace CrashHandler
             try
             {
                 RelaunchedProcess.WaitForInputIdle();
-                while (RelaunchedProcess.MainWindowHandle == IntPtr.Zero)
+                while (RelaunchedProcess.MainWindowHandle == IntPtr.Zero && !RelaunchedProcess.HasExited)
                 {
+                    RelaunchedProcess.Refresh();
                     Thread.Yield();
                     Thread.Sleep(5);
                 }
@@ -661,7 +662,7 @@ namespace CrashHandler
                         ProcessStartInfo KillProcessInfo = new ProcessStartInfo()
                                                            {
                                                                FileName        = "taskkill",
-                                                               Arguments       = "/f /t /im " + ProcessDetails.Process.ProcessName + ".exe",
+                                                               Arguments       = "/f /t /pid " + ProcessDetails.Process.Id,
                                                                UseShellExecute = false,
                                                                CreateNoWindow  = true
                                                            };
@@ -880,7 +881,7 @@ namespace CrashHandler
                         ProcessStartInfo KillProcessInfo = new ProcessStartInfo()
                                                            {
                                                                FileName        = "taskkill",
-                                                               Arguments       = "/f /t /im " + Process.ProcessName + ".exe",
+                                                               Arguments       = "/f /t /pid " + ProcessID,
                                                                UseShellExecute = false,
                                                                CreateNoWindow  = true
                                                            };
