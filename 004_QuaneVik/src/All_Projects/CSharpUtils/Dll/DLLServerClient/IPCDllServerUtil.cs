@@ -23,7 +23,7 @@ namespace CSharpUtils.IPCDllUtils {
       {
         ReadPipeName = PipeName+"ServerReadPipe";
         WritePipeName = PipeName + "ServerWritePipe";
-        ReadBuffer = new byte[ReadPipeSize];
+        ReadBuffer = new byte[Math.Max(ReadPipeSize, 1)];
         if (ReadPipeSize != 0)
         {
           PipeReadServer = new NamedPipeServerStream(ReadPipeName, PipeDirection.In, 1, PipeTransmissionMode.Message, PipeOptions.Asynchronous, ReadPipeSize, 0);
@@ -104,10 +104,16 @@ namespace CSharpUtils.IPCDllUtils {
         {
           using (MemoryStream memoryStream = new MemoryStream())
           {
-            bytesRead = await PipeReadServer.ReadAsync(ReadBuffer, 0, ReadBuffer.Length);
-            if (bytesRead > 0)
+            do
             {
-              memoryStream.Write(ReadBuffer, 0, bytesRead);
+              bytesRead = await PipeReadServer.ReadAsync(ReadBuffer, 0, ReadBuffer.Length);
+              if (bytesRead > 0)
+              {
+                memoryStream.Write(ReadBuffer, 0, bytesRead);
+              }
+            } while (bytesRead > 0 && !PipeReadServer.IsMessageComplete);
+            if (memoryStream.Length > 0)
+            {
               string message = Uri.UnescapeDataString(System.Text.Encoding.Unicode.GetString(memoryStream.ToArray()));
               HandleReceivedMessage?.Invoke(message);
             }
