@@ -8,7 +8,7 @@ namespace CSharpUtils.FileUtils {
     public static string DownloadsDirectoryPath { get; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads", "EvdezaAssist");
     public static bool WriteToFile(List<byte> byteList, string filePath) {
       try {
-        using (FileStream FileToBeWritten = new FileStream(filePath, FileMode.OpenOrCreate, FileAccess.Write)) {
+        using (FileStream FileToBeWritten = new FileStream(filePath, FileMode.Create, FileAccess.Write)) {
           FileToBeWritten.Write(byteList.ToArray(), 0, byteList.Count);
           FileToBeWritten.Close();
           return true;
