@@ -119,7 +119,7 @@ namespace QuaneVik.Services.HttpClient {
                 }
                 this.StatusCode = StatusCode;
                 this.RequestResponse = RequestResponse;
-                return true;
+                return StatusCode == 200;
             } catch (Exception E) {
                 CrashHandlerUtil.Instance?.HandleCrash(E);
                 return false;
