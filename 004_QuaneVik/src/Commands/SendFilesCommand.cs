@@ -87,7 +87,7 @@ namespace QuaneVik.ViewModels.Commands
                     long.TryParse(ProtocolParts[3], out long FileID);
                     if (SendFileZBsThreadDictionary.TryGetValue(FileID, out ThreadDetails ThreadDetails))
                     {
-                        ThreadDetails.TaskCompletionSource.SetResult(true);
+                        ThreadDetails.TaskCompletionSource?.TrySetResult(true);
                     }
                     else
                         Logger.Instance?.Info("Unable to find ack FileID in SendFileZBsThreadDictionary", "HandleProtocol");
@@ -170,16 +170,16 @@ namespace QuaneVik.ViewModels.Commands
                                 }
                                 else
                                 {
-                                    TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
+                                    TaskCompletionSource<bool> tcs;
                                     lock (SendFileZBsThreadDictionary)
                                     {
-                                        SendFileZBsThreadDictionary[FileID].TaskCompletionSource = tcs;
+                                        tcs = SendFileZBsThreadDictionary[FileID].TaskCompletionSource;
                                     }
-                                    var Result = tcs.Task.Result;
+                                    var Result = tcs == null || tcs.Task.Result;
                                     if (SendFileZBsThreadDictionary.TryRemove(FileID, out ThreadDetails ThreadDetails))
                                     {
                                         Logger.Instance.Info($"File sent: {FileID}", "SendFileZBs");
-                                        var Percentage = (int)((double)PacketIndex/ TotalPackets * 100f);
+                                        var Percentage = TotalPackets == 0 ? 100 : (int)((double)PacketIndex/ TotalPackets * 100f);
                                         DelegateThread.PerformAsUIThread(() => UpdatePercentage?.Invoke(FileID, Percentage, true));
                                     }
                                     break;
@@ -197,16 +197,16 @@ namespace QuaneVik.ViewModels.Commands
 
                                 ZBFooter = $"{ProtocolDefinitions.ZB_END_FT} {FileID} {PacketIndex}\n";
                                 TotalBuffer.AddRange(Encoding.UTF8.GetBytes(ZBFooter));
+                                TaskCompletionSource<bool> AckSource = new TaskCompletionSource<bool>();
+                                lock (SendFileZBsThreadDictionary)
+                                {
+                                    SendFileZBsThreadDictionary[FileID].TaskCompletionSource = AckSource;
+                                }
                                 ProtocolHandler.SendBinaryProtocolToGateway(TotalBuffer);
 
                                 if (PacketIndex < TotalPackets && PacketIndex % 3 == 0)
                                 {
-                                    TaskCompletionSource<bool> tcs = new TaskCompletionSource<bool>();
-                                    lock (SendFileZBsThreadDictionary)
-                                    {
-                                        SendFileZBsThreadDictionary[FileID].TaskCompletionSource = tcs;
-                                    }
-                                    var Result = tcs.Task.Result;
+                                    var Result = AckSource.Task.Result;
                                     var Percentage = (int)((double)PacketIndex / TotalPackets * 100f);
                                     DelegateThread.PerformAsUIThread(() => UpdatePercentage?.Invoke(FileID, Percentage, true));
                                 }
