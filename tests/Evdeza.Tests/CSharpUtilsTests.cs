@@ -82,6 +82,22 @@ namespace Evdeza.Tests
             Assert.NotNull(server.NextRequest());
             Assert.Null(server.NextRequest(500));
         }
+
+        [Fact]
+        public void ADownloadWithoutANameIsSavedUnderTheLastSegmentOfItsPath()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "downloads-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            server.BodyToAnswer = "installer bytes";
+            int status = 0;
+
+            client.DownloadFile(server.BaseUrl + "agent/Setup.exe?version=2", ref status, IntPtr.Zero, folder);
+
+            Assert.Equal(200, status);
+            Assert.Equal(new[] { "Setup.exe" }, Directory.GetFiles(folder).Select(Path.GetFileName));
+            Assert.Equal("installer bytes", File.ReadAllText(Path.Combine(folder, "Setup.exe")));
+            Directory.Delete(folder, true);
+        }
     }
 
     public class JsonUtilsTests

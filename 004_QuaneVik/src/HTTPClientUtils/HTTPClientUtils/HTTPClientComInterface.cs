@@ -236,13 +236,13 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
                                 // use strem content for large data packets  to avoid data recurrsion exceptions
                                 using (var streamContent = new StreamContent(File.OpenRead(content)))
                                 {
-                                    var fileContentbytes = await streamContent.ReadAsByteArrayAsync();
+                                    var fileContentbytes = await streamContent.ReadAsByteArrayAsync().ConfigureAwait(false);
                                     using (var fileContent = new ByteArrayContent(fileContentbytes))
                                     {
                                         fileContent.Headers.ContentType = MediaTypeHeaderValue.Parse(postTypeStr);
                                         multipartFormData.Add(fileContent, Path.GetFileNameWithoutExtension(content), Path.GetFileName(content));
                                         // send async content
-                                        reqResponse = await httpClient.PostAsync(urlAdd, multipartFormData);
+                                        reqResponse = await httpClient.PostAsync(urlAdd, multipartFormData).ConfigureAwait(false);
                                     }
                                 }
                             }
@@ -251,7 +251,7 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
                         {
                             using (var streamContent = new StreamContent(File.OpenRead(content)))
                             {
-                                var fileContentbytes = await streamContent.ReadAsByteArrayAsync();
+                                var fileContentbytes = await streamContent.ReadAsByteArrayAsync().ConfigureAwait(false);
                                 // use ByteArrayContent for large data packets  to avoid data recurrsion exceptions
                                 using (var fileContent = new ByteArrayContent(fileContentbytes))
                                 {
@@ -259,7 +259,7 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
 
                                     fileContent.Headers.ContentType = MediaTypeHeaderValue.Parse(content_types);
                                     // send async content
-                                    reqResponse = await httpClient.PostAsync(urlAdd, fileContent);
+                                    reqResponse = await httpClient.PostAsync(urlAdd, fileContent).ConfigureAwait(false);
                                 }
                             }
                         }
@@ -521,7 +521,7 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
 
                     // get filenamedata - using leaf url
                     string outputFileName = string.IsNullOrEmpty(OutputFileNameWithExtension)
-                        ? Path.GetFileName(url)
+                        ? Path.GetFileName(url.Split('?', '#')[0])
                         : OutputFileNameWithExtension;
 
                     string downloadFilePath;
