@@ -101,8 +101,12 @@ namespace QuaneVik.Models.RenderingEngineLauncher
                 RenderingEngineProcess.WaitForInputIdle();
                 while (RenderingEngineProcess.MainWindowHandle == IntPtr.Zero)
                 {
-                    Thread.Yield();
-                    Thread.Sleep(5);
+                    if (RenderingEngineProcess.HasExited)
+                    {
+                        return false;
+                    }
+                    await Task.Delay(5);
+                    RenderingEngineProcess.Refresh();
                 }
 
                 RenderingEngineHandle = RenderingEngineProcess.MainWindowHandle;
