@@ -180,7 +180,7 @@ namespace QuaneVik.Models.SessionDetails
 
                     if (e.Args[i].Equals("-SharingStartedTime"))
                     {
-                        i += 2;
+                        i += 1;
                         continue;
                     }
 
