@@ -79,6 +79,7 @@ namespace QuaneVik
             {
                 Logger.Instance?.Fatal("Fatal Error: " + Ex.StackTrace + "\nErrorMessage: " + Ex.Message);
                 MessageBox.Show("Unable to startup application.\nQuiting application", "Evdeza Assist - Unhandled exception");
+                Shutdown();
             }
         }
 
