@@ -34,6 +34,11 @@ namespace QuaneVik
         bool IsSessionDetailsPopupVisible = false;
 
         /// <summary>
+        /// Holds the handle of the next window in the clipboard viewer chain
+        /// </summary>
+        private IntPtr NextClipboardViewer = IntPtr.Zero;
+
+        /// <summary>
         /// Holds the reference of the MainViewModel
         /// </summary>
         private MainViewModel MainViewModel { get; set; }
@@ -86,7 +91,7 @@ namespace QuaneVik
 
                 var windowInteropHelper = new WindowInteropHelper(this);
                 var hwnd = windowInteropHelper.Handle;
-                NativeMethods.SetClipboardViewer(hwnd);
+                this.NextClipboardViewer = NativeMethods.SetClipboardViewer(hwnd);
                 var hs = HwndSource.FromHwnd(hwnd);
                 hs.AddHook(WndProc);
             }
@@ -360,8 +365,26 @@ namespace QuaneVik
                 }
 
                 // Clipboard Share
+                else if (msg == NativeMethods.WM_CHANGECBCHAIN)
+                {
+                    if (wParam == this.NextClipboardViewer)
+                    {
+                        this.NextClipboardViewer = lParam;
+                    }
+                    else if (this.NextClipboardViewer != IntPtr.Zero)
+                    {
+                        NativeMethods.SendMessage(this.NextClipboardViewer, msg, wParam, lParam);
+                    }
+                    handled = true;
+                }
+
                 else if (msg == NativeMethods.WM_DRAWCLIPBOARD)
                 {
+                    if (this.NextClipboardViewer != IntPtr.Zero)
+                    {
+                        NativeMethods.SendMessage(this.NextClipboardViewer, msg, wParam, lParam);
+                    }
+
                     if (this.MainViewModel.FeatureDetailsHelper.ClipboardSyncDetails.CanIShowThisFeature &&
                         this.MainViewModel.FeatureDetailsHelper.ClipboardSyncDetails.IsClipboardSyncActive)
                     {

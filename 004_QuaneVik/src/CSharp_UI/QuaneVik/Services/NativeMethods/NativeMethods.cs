@@ -16,6 +16,7 @@ namespace QuaneVik.Services.NativeMethods
         public const uint WS_POPUP = 0x80000000;
 
         public const int WM_DRAWCLIPBOARD = 0x0308;
+        public const int WM_CHANGECBCHAIN = 0x030D;
         public const int WM_ENTERSIZEMOVE = 0x0231;
         public const int WM_EXITSIZEMOVE = 0x0232;
 
@@ -131,6 +132,9 @@ namespace QuaneVik.Services.NativeMethods
 
         [DllImport("user32.dll", SetLastError = true)]
         public static extern IntPtr SetClipboardViewer(IntPtr hWndNewViewer);
+
+        [DllImport("user32.dll")]
+        public static extern IntPtr SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, IntPtr lParam);
 
         [DllImport("user32.dll", SetLastError = true)]
         public static extern bool GetWindowRect(IntPtr hWnd, out RECT lpRect);
