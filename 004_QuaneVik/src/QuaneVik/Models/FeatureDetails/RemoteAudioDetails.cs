@@ -291,6 +291,10 @@ namespace QuaneVik.Models.FeatureDetails
         {
             try
             {
+                if (AudioClientProcess != null && !ReferenceEquals(sender, AudioClientProcess))
+                {
+                    return;
+                }
                 AudioClientProcessID = 0;
                 AudioClientProcess = null;
                 IPCDllServerUtil.CloseConnection();
