@@ -146,8 +146,8 @@ namespace QuaneVik.ViewModels.Commands
                 {
                     MainWindow.Width = WidthBeforeFullScreen;
                     MainWindow.Height = HeightBeforeFullScreen;
-                    MainWindow.Left = LeftBeforeFullScreen / XScalingOfActiveScreen;
-                    MainWindow.Top = TopBeforeFullScreen / YScalingOfActiveScreen;
+                    MainWindow.Left = LeftBeforeFullScreen;
+                    MainWindow.Top = TopBeforeFullScreen;
                 }
                 else
                 {
