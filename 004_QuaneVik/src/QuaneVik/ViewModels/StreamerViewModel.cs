@@ -385,7 +385,7 @@ namespace QuaneVik.ViewModels
 				var TimeStamp = DateTimeOffset.Now.ToUnixTimeMilliseconds();
 				if (WheelDelta % 120 != 0)
 				{
-					WheelDelta %= 120;
+					WheelDelta = WheelDelta / 120 != 0 ? WheelDelta / 120 : Math.Sign(WheelDelta);
 				}
 				else
 				{
