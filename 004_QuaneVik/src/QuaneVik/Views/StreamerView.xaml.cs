@@ -528,6 +528,7 @@ namespace QuaneVik.Views
 
                 Grid.SetColumn(NewRenderingEngine, 1);
                 StreamerViewerUserControlGrid.Children.Add(NewRenderingEngine);
+                RenderingEngine = NewRenderingEngine;
             }
             catch (Exception ex)
             {
@@ -541,9 +542,9 @@ namespace QuaneVik.Views
             {
                 Logger.Instance?.Info("Removing old hosted window");
 
+                ContentControl CurrentRenderingEngine = RenderingEngine;
                 DelegateThread.PerformAsUIThread(() =>
                 {
-                    ContentControl CurrentRenderingEngine = RenderingEngine;
                     if (CurrentRenderingEngine != null)
                     {
                         StreamerViewerUserControlGrid.Children.Remove(CurrentRenderingEngine);
