@@ -50,7 +50,7 @@ namespace CSharpUtils.RegistryUtils
             {
                 if (CanWeDoRegistryOperations)
                 {
-                    using (RegistryKey SubKey = RegistryKey.CreateSubKey(KeyPath))
+                    using (RegistryKey SubKey = RegistryKey.OpenSubKey(KeyPath))
                     {
                         if (SubKey == null)
                         {
