@@ -60,8 +60,8 @@ namespace CSharpUtils.WebSocketUtils.WebSocketHandler
                 if (!this.ProxySettings.IsDirectConnection)
                     ClientWebSocket.Options.Proxy = new WebProxy(this.ProxySettings.Host, this.ProxySettings.PortNumber);
 
-                if (this.ProxySettings.IsProxyProtected)
-                    ClientWebSocket.Options.Credentials = new NetworkCredential(this.ProxySettings.Username, this.ProxySettings.Password);
+                if (this.ProxySettings.IsProxyProtected && ClientWebSocket.Options.Proxy != null)
+                    ClientWebSocket.Options.Proxy.Credentials = new NetworkCredential(this.ProxySettings.Username, this.ProxySettings.Password);
 
                 SocketURL = new Uri("wss://" + this.GatewayName + "/" + this.WebSocketPath);
             }
@@ -106,8 +106,8 @@ namespace CSharpUtils.WebSocketUtils.WebSocketHandler
                 if (!ProxySettings.IsDirectConnection)
                     ClientWebSocket.Options.Proxy = new WebProxy(ProxySettings.Host, ProxySettings.PortNumber);
 
-                if (ProxySettings.IsProxyProtected)
-                    ClientWebSocket.Options.Credentials = new NetworkCredential(ProxySettings.Username, ProxySettings.Password);
+                if (ProxySettings.IsProxyProtected && ClientWebSocket.Options.Proxy != null)
+                    ClientWebSocket.Options.Proxy.Credentials = new NetworkCredential(ProxySettings.Username, ProxySettings.Password);
                 
                 SocketURL = new Uri("wss://" + this.GatewayName + "/" + WebSocketPath);
 
@@ -185,6 +185,11 @@ namespace CSharpUtils.WebSocketUtils.WebSocketHandler
             {
                 if (Ex.Message.Equals("Unable to connect to the remote server"))
                 {
+                    CheckAndRetryGatewayConnection();
+                }
+                else
+                {
+                    Logger.Logger.Instance?.Error($"WebSocketException: {Ex.StackTrace}\nErrorMessage: {Ex.Message}");
                     CheckAndRetryGatewayConnection();
                 }
             }
