@@ -261,6 +261,7 @@ namespace QuaneVik.Services.Communication
                     try
                     {
                         await Task.Delay(500, CancelToken);
+                        InPipeClient = new NamedPipeClientStream(".", REToUIPipeName, PipeDirection.In);
                         InPipeClient.Connect(); // attempt to reconnect
                     }
                     catch (OperationCanceledException)
@@ -272,10 +273,14 @@ namespace QuaneVik.Services.Communication
                         await Task.Delay(500);  // Delay before retrying connection
                     }
                 }
+                await StartNamedPipeListener(CancelToken);
             }
             finally
             {
-                _CancellationTokenSource?.Cancel();
+                if (_CancellationTokenSource?.Token == CancelToken)
+                {
+                    _CancellationTokenSource.Cancel();
+                }
             }
         }
 
