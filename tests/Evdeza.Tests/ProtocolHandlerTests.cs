@@ -6,6 +6,7 @@ using System.Text;
 using CSharpUtils.WebSocketUtils.ProtocolHandlers;
 using CSharpUtils.WebSocketUtils.ProxyDetector;
 using CSharpUtils.WebSocketUtils.WebSocketHandler;
+using QuaneVik.Models.ZBHandlers;
 using Xunit;
 
 namespace Evdeza.Tests
@@ -122,6 +123,18 @@ namespace Evdeza.Tests
             Assert.Equal("ATT CONN UP A | ", NextCall(agent));
             ProtocolHandler.SendProtocolToGateway("PINGGW 17");
             Assert.Equal("PINGGW 17", NextLine());
+        }
+
+        [Fact]
+        public void APrintPermitForADocumentWithBracesInItsNameIsAcknowledgedToTheGateway()
+        {
+            Assert.Equal(Init, NextLine());
+
+            new RemotePrintZBHandler(null).HandlePermitProtocol("FT PERMIT PRN 77 9 2048 Budget%20%7B2024%7D.xps - - - %7B%7D");
+
+            string line;
+            do line = NextLine(); while (line != null && !line.Contains("FT ID FILE 9 "));
+            Assert.Contains("\nFT ID FILE 9 -1 Budget {2024}.xps\nZB END FT 77 1", line);
         }
     }
 }

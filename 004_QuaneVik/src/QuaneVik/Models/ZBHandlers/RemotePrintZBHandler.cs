@@ -140,12 +140,12 @@ namespace QuaneVik.Models.ZBHandlers {
         {
             try
             {
-                string ZB_Inner = string.Format($"{ProtocolDefinitions.ZB_FT} " +
+                string ZB_Inner = $"{ProtocolDefinitions.ZB_FT} " +
                     $"{ProtocolDefinitions.ZB_ID} " +
                     $"{ProtocolDefinitions.ZB_FILE} " +
                     $"{FileID} " +
                     $"-1 " +
-                    $"{FileName}\n");
+                    $"{FileName}\n";
 
                 string ZB_Outer = string.Format($"{ProtocolDefinitions.CMD_ZB} " +
                     $"{ZB_Inner.Length} " +
