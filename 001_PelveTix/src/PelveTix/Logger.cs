@@ -62,7 +62,7 @@ namespace PelveTix
             GlobalDiagnosticsContext = new Dictionary<string, string>();
             GlobalDiagnosticsContext.Add("Application", Assembly.GetExecutingAssembly().GetName().Name);
             GlobalDiagnosticsContext.Add("Version", Assembly.GetExecutingAssembly().GetName().Version.ToString());
-            GlobalDiagnosticsContext.Add("MachineName", Environment.MachineName.ToString());
+            GlobalDiagnosticsContext.Add("MachineName", Environment.MachineName);
             GlobalDiagnosticsContext.Add("ProcessFullpath", System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
             OperatingSystem OS = Environment.OSVersion;
             string OsName = string.Format("Version:{0} - Name: {1} ", OS.VersionString, new Microsoft.VisualBasic.Devices.ComputerInfo().OSFullName);

@@ -51,7 +51,7 @@ namespace ScriptLauncherHelper
             GlobalDiagnosticsContext = new Dictionary<string, string>();
             GlobalDiagnosticsContext.Add("Application", Assembly.GetExecutingAssembly().GetName().Name);
             GlobalDiagnosticsContext.Add("Version", Assembly.GetExecutingAssembly().GetName().Version.ToString());
-            GlobalDiagnosticsContext.Add("MachineName", System.Environment.MachineName.ToString());
+            GlobalDiagnosticsContext.Add("MachineName", System.Environment.MachineName);
             GlobalDiagnosticsContext.Add("ProcessFullpath", Process.GetCurrentProcess().MainModule.FileName);
             
             var osInfo = System.Environment.OSVersion;

@@ -4,13 +4,12 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
     {
         public IClient CreateClient(ClientType clientType, string hostName, int port, string uName, string pwd)
         {
-            IClient client = clientType switch
+            return clientType switch
             {
                 ClientType.DIRECT => new directClient(),
                 ClientType.PROXY => new proxyClient(hostName, port, uName, pwd),
                 _ => new directClient()
             };
-            return client;
         }
     }
 }

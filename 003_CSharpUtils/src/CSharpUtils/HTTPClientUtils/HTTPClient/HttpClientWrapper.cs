@@ -150,8 +150,7 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
 
         private string GetContentType(string filenameWithExtension)
         {
-            string contentType = MimeMapping.GetMimeMapping(filenameWithExtension);
-            return contentType;
+            return MimeMapping.GetMimeMapping(filenameWithExtension);
         }
 
         private TimeSpan GetDelayTime(int statusCode)
@@ -192,8 +191,7 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
                         else reqResponse = await httpClient.GetAsync(urlAdd).ConfigureAwait(false);
                         using (reqResponse)
                         {
-                            var response = reqResponse.Content.ReadAsStringAsync();
-                            httpResponseObj.response = await response;
+                            httpResponseObj.response = await reqResponse.Content.ReadAsStringAsync();
                             httpResponseObj.statusCode = (int)reqResponse.StatusCode;
                             Logger.Logger.Instance?.Debug($"{http_method.ToString()} Request Send : Status Code : {httpResponseObj.statusCode} \n Response : {httpResponseObj.response}", CommonUtils.getCurrentMethodName(), CommonUtils.getCurrentLineNumber());
                             GC.Collect();
@@ -239,8 +237,7 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
                         }
 
 
-                        var postresponse = reqResponse.Content.ReadAsStringAsync();
-                        httpResponseObj.response = await postresponse;
+                        httpResponseObj.response = await reqResponse.Content.ReadAsStringAsync();
                         httpResponseObj.statusCode = (int)reqResponse.StatusCode;
                         Logger.Logger.Instance?.Debug($"{http_method.ToString()} Request Send : Status Code : {httpResponseObj.statusCode} \n Response : {httpResponseObj.response}", CommonUtils.getCurrentMethodName(), CommonUtils.getCurrentLineNumber());
                         GC.Collect();
@@ -251,7 +248,7 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
                         {
                             var contentLength = response.Content.Headers.ContentLength;
                             httpResponseObj.statusCode = (int)response.StatusCode;
-                            if (httpResponseObj.statusCode == 200)
+                            if (httpResponseObj.statusCode == (int)HttpStatusCode.OK)
                             {
                                 using (Stream stream = await response.Content.ReadAsStreamAsync())
                                 {
