@@ -160,7 +160,7 @@ namespace CSharpUtils.CrashHandlerUtil
                 CrashHandlerMutex.Dispose();
                 CrashHandlerMutex.Close();
                 CrashHandlerMutex = null;
-                string arguments = string.Format("-k " + PipeKey + " -ms " + WebServer);
+                string arguments = "-k " + PipeKey + " -ms " + WebServer;
                 string CrashHandlerPath = EXEPath + CrashHandlerEXEName;
                 if (!File.Exists(CrashHandlerPath) || !File.Exists(CrashHandlerPath + ".config"))
                 {

@@ -46,16 +46,16 @@ namespace CSharpUtils.FileUtils
             }
         }
 
-        public static void DeleteOlderFiles(string filePath, int NumberOfFilesToBeDeleted, string FileNamePattern)
+        public static void DeleteOlderFiles(string DirectoryPath, int NumberOfFilesToKeep, string FileNamePattern)
         {
             try
             {
-                if (Directory.Exists(filePath))
+                if (Directory.Exists(DirectoryPath))
                 {
-                    List<FileInfo> files = new DirectoryInfo(filePath).GetFiles(FileNamePattern).OrderByDescending(f => f.CreationTime).ToList();
-                    if (files.Count > NumberOfFilesToBeDeleted)
+                    List<FileInfo> files = new DirectoryInfo(DirectoryPath).GetFiles(FileNamePattern).OrderByDescending(f => f.CreationTime).ToList();
+                    if (files.Count > NumberOfFilesToKeep)
                     {
-                        foreach (FileInfo file in files.Skip(NumberOfFilesToBeDeleted))
+                        foreach (FileInfo file in files.Skip(NumberOfFilesToKeep))
                         {
                             file.Delete();
                         }

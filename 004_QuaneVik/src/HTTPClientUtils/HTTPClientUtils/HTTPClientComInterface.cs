@@ -65,8 +65,8 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
             string Url = "";
             try {
                 if (!string.IsNullOrWhiteSpace(urladdress)) {
-                    UriHostNameType ig = Uri.CheckHostName(urladdress);
-                    if (ig.Equals(UriHostNameType.Unknown)) {
+                    UriHostNameType hostNameType = Uri.CheckHostName(urladdress);
+                    if (hostNameType.Equals(UriHostNameType.Unknown)) {
                         Uri uri = new Uri(urladdress);
                         Url = uri.Host;
                     }
@@ -160,8 +160,7 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
 
         private string GetContentType(string filenameWithExtension)
         {
-            string types = MimeMapping.GetMimeMapping(filenameWithExtension);
-            return types;
+            return MimeMapping.GetMimeMapping(filenameWithExtension);
         }
 
         private TimeSpan GetDelayTime(int statusCode)
@@ -213,7 +212,7 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
                             }
                             finally {
                                 if (response != null)
-                                   ((IDisposable)response).Dispose();
+                                   response.Dispose();
                             }
                             
 
@@ -277,7 +276,7 @@ namespace CSharpUtils.HTTPClientUtils.HTTPClient
                             }
                             finally {
                                 if (response != null)
-                                   ((IDisposable)response).Dispose();
+                                   response.Dispose();
                             }
                             
                             Logger.Logger.Instance?.Debug($"{http_method.ToString()} Request Send : Status Code : { httpResponseObj.statusCode} \n Response : { httpResponseObj.response}");

@@ -33,13 +33,13 @@ namespace CSharpUtils.FileUtils {
         return false;
       }
     }
-    public static void DeleteOlderFiles(string filePath, int NumberOfFilesToBeDeleted, string FileNamePattern) {
+    public static void DeleteOlderFiles(string DirectoryPath, int NumberOfFilesToKeep, string FileNamePattern) {
       try {
-        if (Directory.Exists(filePath)) {
-          DirectoryInfo LogDirInfo = new DirectoryInfo(filePath);
+        if (Directory.Exists(DirectoryPath)) {
+          DirectoryInfo LogDirInfo = new DirectoryInfo(DirectoryPath);
           List<FileInfo> FileInfoTobeDeleted = LogDirInfo.GetFiles(FileNamePattern).OrderByDescending(f => f.CreationTime).ToList();
-          if (FileInfoTobeDeleted.Count > NumberOfFilesToBeDeleted) {
-            foreach (FileInfo file in FileInfoTobeDeleted.Skip(NumberOfFilesToBeDeleted))
+          if (FileInfoTobeDeleted.Count > NumberOfFilesToKeep) {
+            foreach (FileInfo file in FileInfoTobeDeleted.Skip(NumberOfFilesToKeep))
               file.Delete();
           }
         }

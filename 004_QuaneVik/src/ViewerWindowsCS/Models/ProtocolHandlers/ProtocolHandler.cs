@@ -233,8 +233,8 @@ namespace CSharpUtils.WebSocketUtils.ProtocolHandlers
 
                 if (MessageType == WebSocketMessageType.Text)
                 {
-                    var HandshakeMessage = System.Text.Encoding.UTF8.GetString(Protocol.ToArray());
-                    ProtocolQueues.ReceiverQueue.Add(new StringProtocol(HandshakeMessage, MessageType));
+                    var TextMessage = System.Text.Encoding.UTF8.GetString(Protocol.ToArray());
+                    ProtocolQueues.ReceiverQueue.Add(new StringProtocol(TextMessage, MessageType));
                 }
 
                 else if (MessageType == WebSocketMessageType.Binary)
@@ -257,18 +257,18 @@ namespace CSharpUtils.WebSocketUtils.ProtocolHandlers
                     if (ZBProtocol[ByteIndex] == '\n')
                     {
                         string AsciiData = System.Text.Encoding.ASCII.GetString(ZBProtocol.GetRange(0, ByteIndex).ToArray());
-                        var ASCIIosciiComponent = AsciiData.Split(' ');
-                        if (ASCIIosciiComponent[2].Equals(ProtocolDefinitions.ZB_STREAMING))
+                        var HeaderFields = AsciiData.Split(' ');
+                        if (HeaderFields[2].Equals(ProtocolDefinitions.ZB_STREAMING))
                         {
                             if (ProtocolQueues.ReadyForOperation)
                                 ProtocolQueues.ImageProcessingQueue.Add(new BinaryProtocol(ZBProtocol, WebSocketMessageType.Binary));
                             ImageAccessGranted?.Invoke();
                         }
-                        else if (ASCIIosciiComponent[2].Equals(ProtocolDefinitions.ZB_CLIPBOARD))
+                        else if (HeaderFields[2].Equals(ProtocolDefinitions.ZB_CLIPBOARD))
                         {
                             HandleClipboardZB?.Invoke(ZBProtocol);
                         }
-                        else if (ASCIIosciiComponent[2].Equals(ProtocolDefinitions.ZB_FT))
+                        else if (HeaderFields[2].Equals(ProtocolDefinitions.ZB_FT))
                         {
                             HandleFileZB?.Invoke(ZBProtocol);
                         }

@@ -80,7 +80,7 @@ namespace CSharpUtils.IPCDllUtils {
       {
         if (PipeWriteServer.IsConnected)
         {
-          MessageToBeSent.ackForEvent = String.Format(@"Local\" + MessageToBeSent.cmd.commandVal);
+          MessageToBeSent.ackForEvent = @"Local\" + MessageToBeSent.cmd.commandVal;
           string JsonMessageToBeSent = JsonConvert.SerializeObject(MessageToBeSent);
           byte[] bytesToBeSent = System.Text.Encoding.Unicode.GetBytes(JsonMessageToBeSent);
           await PipeWriteServer.WriteAsync(bytesToBeSent, 0, bytesToBeSent.Length);

@@ -119,7 +119,7 @@ namespace CSharpUtils.PerformanceTrackingUtil
                 Stopwatch CPUCyclesClock = Stopwatch.StartNew();
 
                 // Creating the local variable because exception can occur before this variable is reset
-                bool Success = true;
+                bool TrackingFailed = true;
 
                 // CPUUsage in percentage = Accumulated cpu cycles / Total number of cpu cycles possible in the tracking interval
                 
@@ -147,7 +147,7 @@ namespace CSharpUtils.PerformanceTrackingUtil
                         int CurrentThreadSpawned = CurrentProcess.Threads.Count;
                         CurrentPerfDetails.MaxNumberOfThreadSpawned = Math.Max(CurrentPerfDetails.MaxNumberOfThreadSpawned, CurrentThreadSpawned);
                     }
-                    Success = false;
+                    TrackingFailed = false;
                 }
                 catch (OperationCanceledException) { }
                 catch (Exception Ex)
@@ -155,7 +155,7 @@ namespace CSharpUtils.PerformanceTrackingUtil
                     Logger.Logger.Instance?.Error($"PerformanceCounter failed due to {Ex.Message}");
                 }
 
-                if (Success)
+                if (TrackingFailed)
                 {
                     Logger.Logger.Instance?.Error($"PerformanceCounter failed for Process ID : {ProcessID}");
                     return;
