@@ -149,19 +149,19 @@ namespace QuaneVik.ViewModels
         {
             try
             {
-                string[] TokenSplitter = Protocol.Trim(new char[] { '\n' }).Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
+                string[] ProtocolLines = Protocol.Trim(new char[] { '\n' }).Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 int PacketCount;
 
-                if (int.TryParse(TokenSplitter[0].Split(new char[] { ' ' })[1], out PacketCount))
+                if (int.TryParse(ProtocolLines[0].Split(new char[] { ' ' })[1], out PacketCount))
                 {
-                    PacketCount = TokenSplitter.Length - 1;
+                    PacketCount = ProtocolLines.Length - 1;
 
                     for (int LoopCounter = PacketCount; LoopCounter > 0; LoopCounter--)
                     {
-                        string[] LineSplit = TokenSplitter[LoopCounter].Split(new char[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
+                        string[] LineSplit = ProtocolLines[LoopCounter].Split(new char[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
                         if (!string.IsNullOrWhiteSpace(LineSplit[0]) && LineSplit.Length > 1)
                         {
-                            this.ProtocolHandler.HandleProtocol(TokenSplitter[LoopCounter], TokenSplitter[LoopCounter]);
+                            this.ProtocolHandler.HandleProtocol(ProtocolLines[LoopCounter], ProtocolLines[LoopCounter]);
                         }
                     }
                 }

@@ -122,9 +122,9 @@ namespace QuaneVik.ViewModels
                 PerformanceTracker.AppLaunchTime = new DateTimeOffset(Process.GetCurrentProcess().StartTime).ToUnixTimeMilliseconds();
                 PerformanceTracker.StartTrackingProcess(Process.GetCurrentProcess().Id);
 
-                PerformanceTracker.SessionConfigAPIHitTime = (long)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                PerformanceTracker.SessionConfigAPIHitTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                 HttpClientService.MakeHttpRequestForNonFileContentType(APIType.SessionConfig, null, null, ContentType.PlainText, HttpMethodType.Post, out int SessionConfigAPIStatusCode, out string SessionConfigAPIResponse);
-                PerformanceTracker.SessionConfigAPIResponseTime = (long)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                PerformanceTracker.SessionConfigAPIResponseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 
                 // PARSE SESSION CONFIG API RESPONSE
                 if (SessionConfigAPIStatusCode == 200) ParseSessionConfigAPIResponse(SessionConfigAPIResponse);
@@ -198,7 +198,7 @@ namespace QuaneVik.ViewModels
                 // Rendering Engine
                 RenderingEngineProcessHelper = new RenderingEngineProcessHelper(this.SessionDetails, ProcessService);
                 RenderingEngineProcessHelper.RenderingEngineHandleUpdatedEvent += RenderingEngineProcessHelper_RenderingEngineHandleUpdatedEvent;
-                PerformanceTracker.RenderingEngineLaunchTime = (long)DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                PerformanceTracker.RenderingEngineLaunchTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                 RenderingEngineProcessHelper.SpawnProcess();
                 #endregion
 
@@ -444,12 +444,12 @@ namespace QuaneVik.ViewModels
                     OSVersion = new Version(osInfo.dwMajorVersion, osInfo.dwMinorVersion, osInfo.dwBuildNumber);
                 }
 
-                StringBuilder ByteStreamStr = new StringBuilder();
+                StringBuilder ExceptionFingerPrint = new StringBuilder();
 
                 string URL = HttpClientService.GetAPIUrl(APIType.SendCrashLogs, null);
 
                 JObject JSONObject = JObject.Parse(JSON);
-                ByteStreamStr.Append(JSONObject["ExceptionAt"].GetHashCode().ToString());
+                ExceptionFingerPrint.Append(JSONObject["ExceptionAt"].GetHashCode().ToString());
                 JObject CrashDetails = new()
                 {
                     {"module", "RenderingEngine" },
@@ -463,7 +463,7 @@ namespace QuaneVik.ViewModels
                     {"call_stack", JSONObject["ExceptionAt"] },
                     {"error_code", JSONObject["ErrorCode"] },
                     {"error_reason", JSONObject["Exception"] },
-                    {"hash", ByteStreamStr.ToString() },
+                    {"hash", ExceptionFingerPrint.ToString() },
                     {"event_type", "Crash" }
                 };
                 JArray jarray = new()

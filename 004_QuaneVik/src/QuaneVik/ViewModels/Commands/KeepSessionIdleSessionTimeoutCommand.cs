@@ -24,8 +24,7 @@ namespace QuaneVik.ViewModels.Commands
                 TrackFeatureEvent("");
                 Logger.Instance.Info("Keep session in idle session timeout clicked");
                 CloseIdleSessionTimeoutDialog?.Invoke();
-                string protocol = ProtocolDefinitions.ZP2_IDLE_TIMEOUT_SESSION_END_CONFIRMATION_RESP_IDLE_KEEP_SESSION;
-                ProtocolHandler.SendProtocolToGateway(protocol);
+                ProtocolHandler.SendProtocolToGateway(ProtocolDefinitions.ZP2_IDLE_TIMEOUT_SESSION_END_CONFIRMATION_RESP_IDLE_KEEP_SESSION);
             }
             catch (Exception ex)
             {

@@ -124,7 +124,7 @@ namespace QuaneVik.Dialogs.UserControls
                     FileDetails.SendOrReceive.Source = Application.Current.Resources["LeftFullArrowGreenDrawingImage"] as DrawingImage;
                 }
                 FileDetails.StatusTextBlock.Text = Application.Current.Resources["Label.PermissionRequested"].ToString();
-                FileDetails.CompletionPercentageTextBlock.Text = $"0%";
+                FileDetails.CompletionPercentageTextBlock.Text = "0%";
                 this.FileDetailsStack.Children.Insert(0, FileDetails);
                 FileDetails.CancelFileTransfer += this.FileDetails_CancelFileTransfer;
             }

@@ -39,15 +39,15 @@ namespace QuaneVik.Dialogs.UserControls
                 this.Loaded -= this.GenericDialogContent_Loaded;
                 if (this.DataContext is DialogConfiguration Configuration)
                 {
-                    if (Configuration.RightButtonCommand is UserConfirmedYesCommand UserConfirmedYes)
+                    if (Configuration.RightButtonCommand is UserConfirmedYesCommand RightYesCommand)
                     {
-                        this.RightButtonCommand = UserConfirmedYes;
-                        UserConfirmedYes.UserConfirmedYes += this.GenericDialogContent_UserConfirmedYes;
+                        this.RightButtonCommand = RightYesCommand;
+                        RightYesCommand.UserConfirmedYes += this.GenericDialogContent_UserConfirmedYes;
                     }
-                    if (Configuration.LeftButtonCommand is UserConfirmedYesCommand UserConfirmedYes2)
+                    if (Configuration.LeftButtonCommand is UserConfirmedYesCommand LeftYesCommand)
                     {
-                        this.LeftButtonCommand = UserConfirmedYes2;
-                        UserConfirmedYes2.UserConfirmedYes += this.GenericDialogContent_UserConfirmedYes;
+                        this.LeftButtonCommand = LeftYesCommand;
+                        LeftYesCommand.UserConfirmedYes += this.GenericDialogContent_UserConfirmedYes;
                     }
                 }
             }
@@ -62,13 +62,13 @@ namespace QuaneVik.Dialogs.UserControls
             try
             {
                 this.Unloaded -= this.GenericDialogContent_Unloaded;
-                if ((this.RightButtonCommand as UserConfirmedYesCommand) is UserConfirmedYesCommand UserConfirmedYes)
+                if (this.RightButtonCommand is UserConfirmedYesCommand RightYesCommand)
                 {
-                    UserConfirmedYes.UserConfirmedYes -= this.GenericDialogContent_UserConfirmedYes;
+                    RightYesCommand.UserConfirmedYes -= this.GenericDialogContent_UserConfirmedYes;
                 }
-                if ((this.LeftButtonCommand as UserConfirmedYesCommand) is UserConfirmedYesCommand UserConfirmedYes2)
+                if (this.LeftButtonCommand is UserConfirmedYesCommand LeftYesCommand)
                 {
-                    UserConfirmedYes2.UserConfirmedYes -= this.GenericDialogContent_UserConfirmedYes;
+                    LeftYesCommand.UserConfirmedYes -= this.GenericDialogContent_UserConfirmedYes;
                 }
             }
             catch (Exception Ex)

@@ -60,7 +60,7 @@ namespace QuaneVik.ViewModels.Commands
 					};
 
 					// Send the message to gateway
-					ProtocolHandler.SendProtocolToGateway($"{QuaneVik.Resources.ProtocolDefinitions.FWD_REMOTE_PRINT_CONFIG} {JObject.FromObject(Enable).ToString(Newtonsoft.Json.Formatting.None)}");
+					ProtocolHandler.SendProtocolToGateway($"{QuaneVik.Resources.ProtocolDefinitions.FWD_REMOTE_PRINT_CONFIG} {Enable.ToString(Newtonsoft.Json.Formatting.None)}");
 				}
 			}
 			catch (Exception Ex)

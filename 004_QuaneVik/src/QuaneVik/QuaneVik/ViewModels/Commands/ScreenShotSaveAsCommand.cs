@@ -18,7 +18,7 @@ namespace QuaneVik.ViewModels.Commands
 			try
 			{
 				NotificationService.ShowNewNotification(NotificationSeverity, Message, String.Empty);
-				Logger.Instance?.Info($"{Message}");
+				Logger.Instance?.Info(Message);
 			}
 			catch (Exception Ex)
 			{
@@ -28,7 +28,6 @@ namespace QuaneVik.ViewModels.Commands
 		}
 		public async override void Execute(object parameter)
 		{
-			Func<NotificationSeverity, string, bool> MyFunc = ShowNotification;
 			try
 			{
 				await Task.Delay(0);
@@ -58,7 +57,7 @@ namespace QuaneVik.ViewModels.Commands
 
 					SaveSuccess?.Invoke();
 
-					MyFunc.Invoke(NotificationSeverity.Success, "Screenshot saved successfully!");
+					ShowNotification(NotificationSeverity.Success, "Screenshot saved successfully!");
 				}
 				else
 				{
@@ -68,7 +67,7 @@ namespace QuaneVik.ViewModels.Commands
 			catch (Exception Ex)
 			{
 				CrashHandlerUtil.Instance?.HandleCrash(Ex);
-				MyFunc.Invoke(NotificationSeverity.Failure, "Screenshot save failed!");
+				ShowNotification(NotificationSeverity.Failure, "Screenshot save failed!");
 			}
 		}
 	}
