@@ -413,7 +413,7 @@ namespace QuaneVik.Views
             }
         }
 
-        private void InitiateDestroyWindowTimer()
+        private void StartHideToolbarOnFullScreenTimer()
         {
             try
             {
@@ -450,7 +450,7 @@ namespace QuaneVik.Views
             {
                 ShowToolbar.Visibility = Visibility.Collapsed;
                 Toolbar.Visibility = Visibility.Visible;
-                InitiateDestroyWindowTimer();
+                StartHideToolbarOnFullScreenTimer();
             }
             catch (Exception ex)
             {
@@ -575,11 +575,11 @@ namespace QuaneVik.Views
                     _ = ScreenResolutionMenuItem.Items.Add(ScreenResolutionMenuButton);
                 }
                 ScreenResolutionMenuItem.Visibility = Visibility.Visible;
-                var Response = StreamerViewModel.MonitorDetails.MonitorsMap;
-                if (Response.ContainsKey(CurrentMonitor))
+                var MonitorsMap = StreamerViewModel.MonitorDetails.MonitorsMap;
+                if (MonitorsMap.ContainsKey(CurrentMonitor))
                 {
-                    string CurrentAgentResolution = string.Format("_{0}_{1}", CurrentMonitor, Response[CurrentMonitor].Resolution);
-                    ChooseScreenResolutionMenu(CurrentAgentResolution, Response[CurrentMonitor].Resolution);
+                    string CurrentAgentResolution = string.Format("_{0}_{1}", CurrentMonitor, MonitorsMap[CurrentMonitor].Resolution);
+                    ChooseScreenResolutionMenu(CurrentAgentResolution, MonitorsMap[CurrentMonitor].Resolution);
                 }
             }
             catch (Exception ex)
@@ -1136,17 +1136,17 @@ namespace QuaneVik.Views
             try
             {
                 var CurrentMonitor = StreamerViewModel.MonitorDetails.CurrentMonitor;
-                var CurrentScreenResolution = StreamerViewModel.MonitorDetails.MonitorsMap;
+                var MonitorsMap = StreamerViewModel.MonitorDetails.MonitorsMap;
                 DelegateThread.PerformAsUIThread(() =>
                 {
                     PopulateMonitorsMenu(CurrentMonitor);
                 });
-                if (CurrentScreenResolution.ContainsKey(CurrentMonitor))
+                if (MonitorsMap.ContainsKey(CurrentMonitor))
                 {
-                    string CurrentAgentResolution = string.Format("_{0}_{1}", CurrentMonitor, CurrentScreenResolution[CurrentMonitor].Resolution);
+                    string CurrentAgentResolution = string.Format("_{0}_{1}", CurrentMonitor, MonitorsMap[CurrentMonitor].Resolution);
                     DelegateThread.PerformAsUIThread(() =>
                     {
-                        ChooseScreenResolutionMenu(CurrentAgentResolution, CurrentScreenResolution[CurrentMonitor].Resolution.Replace("x", " x "));
+                        ChooseScreenResolutionMenu(CurrentAgentResolution, MonitorsMap[CurrentMonitor].Resolution.Replace("x", " x "));
                     });
                 }
             }

@@ -528,7 +528,7 @@ namespace QuaneVik.Models.AgentDetails
 							break;
 
 							case "script_executor_v1":
-								if (((JToken)feature).GetType().Equals(typeof(JObject)) && ((JObject)feature).ContainsKey("supported_scripts"))
+								if (feature.GetType().Equals(typeof(JObject)) && ((JObject)feature).ContainsKey("supported_scripts"))
 								{
 									SupportedScripts.Clear();
 									foreach (var script in (JArray)feature["supported_scripts"])

@@ -245,7 +245,7 @@ namespace QuaneVik.Models.FeatureDetails
         {
             try
             {
-                string arguments = string.Format($"-k {SessionDetails.SessionID} -pid {ProcessService.GetCurrentProcessID()}");
+                string arguments = $"-k {SessionDetails.SessionID} -pid {ProcessService.GetCurrentProcessID()}";
                 string text = AppDomain.CurrentDomain.BaseDirectory + AudioClientEXEName;
                 if (!File.Exists(text))
                 {
@@ -368,8 +368,8 @@ namespace QuaneVik.Models.FeatureDetails
             {
                 if (AudioClientProcessID != 0)
                 {
-                    string text = FormRemoteAudioNetworkChangeDetails();
-                    Message message = new Message(text, text.Length, IPCMessageType.COMMAND, IPCCommandCategory.ZA_AUDIO, AC_NETWORK_CHANGE_COMMAND, ack: true, AudioClientProcessID);
+                    string NetworkChangeDetails = FormRemoteAudioNetworkChangeDetails();
+                    Message message = new Message(NetworkChangeDetails, NetworkChangeDetails.Length, IPCMessageType.COMMAND, IPCCommandCategory.ZA_AUDIO, AC_NETWORK_CHANGE_COMMAND, ack: true, AudioClientProcessID);
                     IPCDllServerUtil.SendMessage(message);
                 }
             }
@@ -383,20 +383,20 @@ namespace QuaneVik.Models.FeatureDetails
         {
             try
             {
-                int num = 0;
+                int OsMajorVersion = 0;
                 Version version = new Version(0, 0, 0);
-                QuaneVik.Services.NativeMethods.NativeMethods.OSVERSIONINFOEX structure = default(QuaneVik.Services.NativeMethods.NativeMethods.OSVERSIONINFOEX);
-                structure.dwOSVersionInfoSize = Marshal.SizeOf(typeof(QuaneVik.Services.NativeMethods.NativeMethods.OSVERSIONINFOEX));
-                if (QuaneVik.Services.NativeMethods.NativeMethods.RtlGetVersion(ref structure) == 0)
+                QuaneVik.Services.NativeMethods.NativeMethods.OSVERSIONINFOEX OsVersionInfo = default(QuaneVik.Services.NativeMethods.NativeMethods.OSVERSIONINFOEX);
+                OsVersionInfo.dwOSVersionInfoSize = Marshal.SizeOf(typeof(QuaneVik.Services.NativeMethods.NativeMethods.OSVERSIONINFOEX));
+                if (QuaneVik.Services.NativeMethods.NativeMethods.RtlGetVersion(ref OsVersionInfo) == 0)
                 {
-                    version = new Version(structure.dwMajorVersion, structure.dwMinorVersion, structure.dwBuildNumber);
-                    num = version.Major;
+                    version = new Version(OsVersionInfo.dwMajorVersion, OsVersionInfo.dwMinorVersion, OsVersionInfo.dwBuildNumber);
+                    OsMajorVersion = version.Major;
                 }
                 JObject jObject = new JObject
                 {
                     { "pcname", Environment.MachineName },
                     { "ostype", RuntimeInformation.OSDescription },
-                    { "iswin10below", (num < 10) ? "1" : "0" },
+                    { "iswin10below", (OsMajorVersion < 10) ? "1" : "0" },
                     { "osversion", version.ToString() },
                     { "systemlanguage", CultureInfo.CurrentCulture.Name },
                     { "gatewayport", new Uri("wss://" + SessionDetails.GatewayServer).Port.ToString() },
@@ -461,8 +461,8 @@ namespace QuaneVik.Models.FeatureDetails
         {
             try
             {
-                string text = FormRemoteAudioConfDetails();
-                Message Message = new Message(text, text.Length, IPCMessageType.COMMAND, IPCCommandCategory.ZA_AUDIO, AC_INIT_COMMAND, ack: true, AudioClientProcessID);
+                string ConfDetails = FormRemoteAudioConfDetails();
+                Message Message = new Message(ConfDetails, ConfDetails.Length, IPCMessageType.COMMAND, IPCCommandCategory.ZA_AUDIO, AC_INIT_COMMAND, ack: true, AudioClientProcessID);
                 IPCDllServerUtil.SendMessage(Message);
             }
             catch (Exception ex)
@@ -475,25 +475,25 @@ namespace QuaneVik.Models.FeatureDetails
         {
             try
             {
-                JObject jObject = JObject.Parse(MessageReceived);
-                string text = CSharpUtils.JsonUtils.JsonUtils.ReadJsonStringValue(jObject, "messageContent", string.Empty);
-                IPCMessageType iPCMessageType = (IPCMessageType)CSharpUtils.JsonUtils.JsonUtils.ReadJsonIntValue(jObject, "messageType", (int)IPCMessageType.DEFAULT);
-                if (iPCMessageType == IPCMessageType.COMMAND)
+                JObject MessageJson = JObject.Parse(MessageReceived);
+                string MessageContent = CSharpUtils.JsonUtils.JsonUtils.ReadJsonStringValue(MessageJson, "messageContent", string.Empty);
+                IPCMessageType MessageType = (IPCMessageType)CSharpUtils.JsonUtils.JsonUtils.ReadJsonIntValue(MessageJson, "messageType", (int)IPCMessageType.DEFAULT);
+                if (MessageType == IPCMessageType.COMMAND)
                 {
-                    JObject jObject2 = CSharpUtils.JsonUtils.JsonUtils.ReadJsonObjectValue(jObject, "cmd", new JObject());
-                    IPCCommandCategory iPCCommandCategory = (IPCCommandCategory)CSharpUtils.JsonUtils.JsonUtils.ReadJsonIntValue(jObject2, "commandCategory", (int)IPCCommandCategory.DEFAULT);
-                    string text2 = CSharpUtils.JsonUtils.JsonUtils.ReadJsonStringValue(jObject2, "commandVal", string.Empty);
-                    if (iPCCommandCategory != IPCCommandCategory.ZA_AUDIO)
+                    JObject CommandJson = CSharpUtils.JsonUtils.JsonUtils.ReadJsonObjectValue(MessageJson, "cmd", new JObject());
+                    IPCCommandCategory CommandCategory = (IPCCommandCategory)CSharpUtils.JsonUtils.JsonUtils.ReadJsonIntValue(CommandJson, "commandCategory", (int)IPCCommandCategory.DEFAULT);
+                    string CommandValue = CSharpUtils.JsonUtils.JsonUtils.ReadJsonStringValue(CommandJson, "commandVal", string.Empty);
+                    if (CommandCategory != IPCCommandCategory.ZA_AUDIO)
                     {
-                        Logger.Instance?.Error($"Unkonwn command category message received from audio client. IPCCommandCategory: {iPCCommandCategory}");
+                        Logger.Instance?.Error($"Unkonwn command category message received from audio client. IPCCommandCategory: {CommandCategory}");
                         return;
                     }
-                    switch (text2)
+                    switch (CommandValue)
                     {
                         case "ERROR_MSG":
                             {
-                                Message Message2 = new Message("AC_ERROR_MSG_SENT", "AC_ERROR_MSG_SENT".Length, IPCMessageType.ACK, IPCCommandCategory.ZA_AUDIO, "ERROR_MSG", ack: false, AudioClientProcessID);
-                                IPCDllServerUtil.SendMessage(Message2);
+                                Message Message = new Message("AC_ERROR_MSG_SENT", "AC_ERROR_MSG_SENT".Length, IPCMessageType.ACK, IPCCommandCategory.ZA_AUDIO, "ERROR_MSG", ack: false, AudioClientProcessID);
+                                IPCDllServerUtil.SendMessage(Message);
                                 break;
                             }
                         case "RESTART":
@@ -505,13 +505,13 @@ namespace QuaneVik.Models.FeatureDetails
                                 break;
                             }
                         default:
-                            Logger.Instance?.Error("Unkonwn command value from audio client. Command value: " + text2);
+                            Logger.Instance?.Error("Unkonwn command value from audio client. Command value: " + CommandValue);
                             break;
                     }
                 }
-                else if (iPCMessageType == IPCMessageType.ACK)
+                else if (MessageType == IPCMessageType.ACK)
                 {
-                    switch (text)
+                    switch (MessageContent)
                     {
                         case "AC_SUCCESSFULLY_INITED":
                             Logger.Instance?.Info("Audio client init success");
@@ -556,7 +556,7 @@ namespace QuaneVik.Models.FeatureDetails
                             DisableRemoteAudio();
                             break;
                         default:
-                            Logger.Instance?.Error("Unkonwn ack from audio client: " + text);
+                            Logger.Instance?.Error("Unkonwn ack from audio client: " + MessageContent);
                             break;
                     }
                 }

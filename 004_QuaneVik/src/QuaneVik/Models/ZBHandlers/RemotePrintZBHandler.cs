@@ -147,15 +147,15 @@ namespace QuaneVik.Models.ZBHandlers {
                     $"-1 " +
                     $"{FileName}\n";
 
-                string ZB_Outer = string.Format($"{ProtocolDefinitions.CMD_ZB} " +
+                string ZB_Outer = $"{ProtocolDefinitions.CMD_ZB} " +
                     $"{ZB_Inner.Length} " +
                     $"{ProtocolDefinitions.ZB_FT} " +
                     $"{ProtocolDefinitions.ZB_ID} " +
                     $"{ViewerClientID} 1 1 " +
                     $"0 " +
-                    $"{ZB_Inner.Length}\n");
+                    $"{ZB_Inner.Length}\n";
 
-                string ZB_TerminationString = string.Format($"{ProtocolDefinitions.ZB_END_FT} {ViewerClientID} 1");
+                string ZB_TerminationString = $"{ProtocolDefinitions.ZB_END_FT} {ViewerClientID} 1";
 
                 string Protocol = ZB_Outer + ZB_Inner + ZB_TerminationString;
 
@@ -262,7 +262,7 @@ namespace QuaneVik.Models.ZBHandlers {
                         long.TryParse(Parts[6], out long Part);
                         int.TryParse(Parts[7], out int Total);
 
-                        if (!PrintFileDictionary.TryGetValue((long)FileID, out PrintFileDetails PrintFileDetails))
+                        if (!PrintFileDictionary.TryGetValue(FileID, out PrintFileDetails PrintFileDetails))
                         {
                             Logger.Instance?.Error($"{FileID} not found in PrintFileDictionary");
                             break;
@@ -286,7 +286,7 @@ namespace QuaneVik.Models.ZBHandlers {
 
                         if (PrintFileDetails.TotalParts == PrintFileDetails.PartsReceived && PrintFileDetails.TotalSize == PrintFileDetails.SizeReceived)
                         {
-                            ProtocolHandler.SendProtocolToGateway(string.Format($"{ProtocolDefinitions.FWD_FT_ACK} {FileID} {Part} {Length}"));
+                            ProtocolHandler.SendProtocolToGateway($"{ProtocolDefinitions.FWD_FT_ACK} {FileID} {Part} {Length}");
                             if (FileHandler.AppendToFile(PrintFileDetails.ZBData, PrintFileDetails.FullWritePath))
                             {
                                 ShowPrinterQueueDialog(FileID + ".xps", PrintFileDetails.TotalSize);
@@ -320,7 +320,7 @@ namespace QuaneVik.Models.ZBHandlers {
                             }
                             if (Part % 3 == 0)
                             {
-                                ProtocolHandler.SendProtocolToGateway(string.Format($"{ProtocolDefinitions.FWD_FT_ACK} {FileID} {Part} {Length}"));
+                                ProtocolHandler.SendProtocolToGateway($"{ProtocolDefinitions.FWD_FT_ACK} {FileID} {Part} {Length}");
                             }
                         }
                         else
