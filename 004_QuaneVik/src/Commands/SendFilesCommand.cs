@@ -106,8 +106,8 @@ namespace QuaneVik.ViewModels.Commands
             try
             {
                 var ProtocolParts = Protocol.Split(new char[] { '\n' });
-                var ProtocolParts2 = ProtocolParts[1].Split(new char[] { ' ' });
-                long.TryParse(ProtocolParts2[3], out long FileID);
+                var FileDetailsAckTokens = ProtocolParts[1].Split(new char[] { ' ' });
+                long.TryParse(FileDetailsAckTokens[3], out long FileID);
 
                 if (PermitsRequestedDictionary.ContainsKey(FileID))
                 {

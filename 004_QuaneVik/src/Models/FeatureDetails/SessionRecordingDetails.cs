@@ -176,8 +176,7 @@ namespace QuaneVik.Models.FeatureDetails
             {
                 if (SessionProps.ContainsKey(Key))
                 {
-                    TEnum Val = (TEnum)Enum.ToObject(typeof(TEnum), SessionProps[Key].ToObject<int>());
-                    return Val;
+                    return (TEnum)Enum.ToObject(typeof(TEnum), SessionProps[Key].ToObject<int>());
                 }
             }
             catch (Exception Ex)

@@ -293,7 +293,7 @@ namespace QuaneVik.Services.Communication
                 if (OutPipeClient.IsConnected && !CancelTk.IsCancellationRequested)
                 {
                     byte[] lengthPrefixBytes = BitConverter.GetBytes(Message.Count);
-                    OutPipeClient.Write(lengthPrefixBytes.ToArray(), 0, lengthPrefixBytes.Length);
+                    OutPipeClient.Write(lengthPrefixBytes, 0, lengthPrefixBytes.Length);
                     OutPipeClient.Write(Message.ToArray(), 0, Message.Count);
                     OutPipeClient.Flush();
                 }
@@ -351,20 +351,20 @@ namespace QuaneVik.Services.Communication
                     return;
                 }
 
-                string[] Protocol = ReceivedData.Split(new char[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries); //REToUIStartMouse Left Up 0,0
-                if (Protocol.Length < 2)
+                string[] ProtocolTokens = ReceivedData.Split(new char[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries); //REToUIStartMouse Left Up 0,0
+                if (ProtocolTokens.Length < 2)
                 {
                     return;
                 }
 
-                if (!Protocol[0].Equals("REToUI"))
+                if (!ProtocolTokens[0].Equals("REToUI"))
                 {
                     Logger.Instance?.Info("Received incorrect protocol from RenderingEngine.");
                     return;
                 }
 
-                string Type = Protocol[1];
-                string ProtocolData = string.Join(" ", Protocol.Skip(1)).Trim('\n');
+                string Type = ProtocolTokens[1];
+                string ProtocolData = string.Join(" ", ProtocolTokens.Skip(1)).Trim('\n');
 
                 if (Type.Equals("VIEWER_RES"))
                 {
@@ -378,7 +378,7 @@ namespace QuaneVik.Services.Communication
                 }
                 if (Type.Equals("ReportCrash"))
                 {
-                    ReportException?.Invoke(Protocol[2]);
+                    ReportException?.Invoke(ProtocolTokens[2]);
                     return;
                 }
                 if (Type.Equals("MS") || Type.Equals("MH"))

@@ -15,7 +15,7 @@ namespace QuaneVik.Views.Converters
                 // Check if the input value is a boolean
                 if (value is bool isPaused)
                 {
-                    ResourceDictionary ResourceDictionary = System.Windows.Application.Current.Resources as ResourceDictionary;
+                    ResourceDictionary ResourceDictionary = System.Windows.Application.Current.Resources;
                     // Return the resume or pause header
                     if(isPaused)
                     {

@@ -74,16 +74,16 @@ namespace QuaneVik.ViewModels
                 this.SessionDetails = SessionDetails;
                 this.AgentDetails = AgentDetails;
 
-                string message0 = Application.Current.Resources["YourSessionWithCustomerHasEnded"].ToString();
+                string SessionEndedMessageFormat = Application.Current.Resources["YourSessionWithCustomerHasEnded"].ToString();
 
                 string message = "";
                 if (SessionDetails.IsSessionURS)
                 {
-                    message = string.Format(message0, AgentDetails.AgentDeviceName);
+                    message = string.Format(SessionEndedMessageFormat, AgentDetails.AgentDeviceName);
                 }
                 else
                 {
-                    message = string.Format(message0, AgentDetails.AgentName);
+                    message = string.Format(SessionEndedMessageFormat, AgentDetails.AgentName);
                 }
 
                 SessionEndedMessage = message;

@@ -200,9 +200,9 @@ namespace QuaneVik.Models.ZBHandlers
                 // Create file details ack
                 string FileDetailsAck = String.Format("{0} {1} {2} {3} -1 {4}\n", ProtocolDefinitions.ZB_FT, ProtocolDefinitions.ZB_ID, ProtocolDefinitions.ZB_FILE, FileID, FileName);
                 // Create file transfer header
-                string FileTransferHeader = String.Format(String.Format("{0} {1} {2} {3} {4} 1 1 0 {5}\n", ProtocolDefinitions.CMD_ZB, FileDetailsAck.Length, ProtocolDefinitions.ZB_FT, ProtocolDefinitions.ZB_ID, ViewerClientID, FileDetailsAck.Length));
+                string FileTransferHeader = String.Format("{0} {1} {2} {3} {4} 1 1 0 {5}\n", ProtocolDefinitions.CMD_ZB, FileDetailsAck.Length, ProtocolDefinitions.ZB_FT, ProtocolDefinitions.ZB_ID, ViewerClientID, FileDetailsAck.Length);
                 // Create file transfer tail
-                string FileTransferTail = String.Format(String.Format("{0} {1} 1", ProtocolDefinitions.ZB_END_FT, ViewerClientID));
+                string FileTransferTail = String.Format("{0} {1} 1", ProtocolDefinitions.ZB_END_FT, ViewerClientID);
                 // Create Protocol
                 string Protocol = FileTransferHeader + FileDetailsAck + FileTransferTail;
 

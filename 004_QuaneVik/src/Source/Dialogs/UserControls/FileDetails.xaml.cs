@@ -21,7 +21,7 @@ namespace QuaneVik.Dialogs.UserControls
                 this.FileName = FileName;
                 this.TotalSize = TotalSize;
                 InitializeComponent();
-                Loaded += ReceivedFileDetails_Loaded;
+                Loaded += FileDetails_Loaded;
             }
             catch (Exception ex)
             {
@@ -29,11 +29,11 @@ namespace QuaneVik.Dialogs.UserControls
             }
         }
 
-        private void ReceivedFileDetails_Loaded(object sender, RoutedEventArgs e)
+        private void FileDetails_Loaded(object sender, RoutedEventArgs e)
         {
             try
             {
-                Loaded -= ReceivedFileDetails_Loaded;
+                Loaded -= FileDetails_Loaded;
                 FileNameTextBlock.Text = FileName;
                 FileSizeTextBlock.Text = TotalSize;
             }

@@ -27,10 +27,10 @@ namespace QuaneVik.Dialogs.UserControls
                 HttpClientService.MakeHttpRequestForNonFileContentType(APIType.SendSessionNotes, null, null, ContentType.PlainText, HttpMethodType.Get, out int HttpResponseCode, out string ResponsePayload);
                 if (HttpResponseCode == 200)
                 {
-                    JObject AuthResponse = JObject.Parse(ResponsePayload);
-                    if (AuthResponse.ContainsKey("representation"))
+                    JObject SessionNotesResponse = JObject.Parse(ResponsePayload);
+                    if (SessionNotesResponse.ContainsKey("representation"))
                     {
-                        JObject Representation = AuthResponse["representation"].ToObject<JObject>();
+                        JObject Representation = SessionNotesResponse["representation"].ToObject<JObject>();
                         DelegateThread.PerformAsUIThread(() =>
                         {
                             if (Representation.ContainsKey("notes"))

@@ -240,7 +240,7 @@ namespace QuaneVik.Models.FeatureDetails
                 location = !string.IsNullOrEmpty(clientLocation?.Region) ? $"{clientLocation?.Region}, {clientLocation?.CountryName}" : clientLocation?.CountryName;
 
                 string userName = string.Empty;
-                if (string.Equals(role?.ToString(), "AGENT", StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(role, "AGENT", StringComparison.OrdinalIgnoreCase))
                 {
                     userName = AgentDetails.DisplayName;
                 }
@@ -258,7 +258,7 @@ namespace QuaneVik.Models.FeatureDetails
                 {
                     ClientId = clientId,
                     Name = userName,
-                    IsTechnician = string.Equals(role?.ToString(), "VIEWER", StringComparison.OrdinalIgnoreCase),
+                    IsTechnician = string.Equals(role, "VIEWER", StringComparison.OrdinalIgnoreCase),
                     Latency = Participant.GetInt("LAST_MINUTE_LATENCY", -1) ?? -1,
                     DownloadRateInKbps = Participant["LAST_MINUTE_DOWNLOAD_RATE"]?.ToString() ?? "0",
                     UploadRateInKbps = Participant["LAST_MINUTE_UPLOAD_RATE"]?.ToString() ?? "0",
@@ -304,9 +304,9 @@ namespace QuaneVik.Models.FeatureDetails
                 if (!JsonUtils.ParseJsonString(ParticipantsJsonString, out object jsonObj)) return;
                 if (!JsonUtils.TryGetArray(jsonObj, "participants", out object participantList) || participantList == null) return;
 
-                JArray participantToken = participantList as JArray;
+                JArray participantArray = participantList as JArray;
                 ObservableCollection<NetworkParticipant> participantDetails = new ObservableCollection<NetworkParticipant>();
-                foreach (var participant in participantToken)
+                foreach (var participant in participantArray)
                 {
                     if (GenerateNetworkParticipant(participant, out NetworkParticipant participantDetail))
                     {

@@ -48,10 +48,8 @@ namespace QuaneVik.Dialogs.DialogConstraints
             double parentRight = parentLeft + owner.ActualWidth;
             double parentBottom = parentTop + owner.ActualHeight;
 
-            FieldInfo fLeft2 = typeof(Window).GetField("_actualLeft", BindingFlags.Instance | BindingFlags.NonPublic);
-            FieldInfo fTop2 = typeof(Window).GetField("_actualTop", BindingFlags.Instance | BindingFlags.NonPublic);
-            double left = (double)fLeft2.GetValue(window);
-            double top = (double)fTop2.GetValue(window);
+            double left = (double)fLeft.GetValue(window);
+            double top = (double)fTop.GetValue(window);
             double right = left + window.ActualWidth;
             double bottom = top + window.ActualHeight;
 
