@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 namespace Evdeza.Tests
 {
     // A web-socket gateway on 127.0.0.1 over TLS (WebSocketHandler always connects to wss://<gateway>/<path>).
-    // It records the text lines it receives, sends text or binary frames, and can drop its connection and come back.
+    // It records the text lines it receives (and the body of a plain HTTPS request, which it answers 200), sends text or binary frames, and can drop its connection and come back.
     // Its certificate (embedded loopback-gateway.pfx, CN and IP 127.0.0.1) is trusted in this process only: through Mono's
     // default TLS settings under Mono, through ServicePointManager on .NET Framework.
     public sealed class LoopbackGateway : IDisposable
@@ -68,7 +68,11 @@ namespace Evdeza.Tests
                     connection = await current.AcceptTcpClientAsync();
                     var ssl = new SslStream(connection.GetStream());
                     await ssl.AuthenticateAsServerAsync(Certificate);
-                    Handshake(ssl);
+                    if (!Handshake(ssl))
+                    {
+                        connection.Close();
+                        continue;
+                    }
                     stream = ssl;
                     while (ReadFrame(ssl, out int opcode, out byte[] payload) && opcode != 8)
                         if (opcode == 1)
@@ -79,17 +83,26 @@ namespace Evdeza.Tests
             }
         }
 
-        private void Handshake(Stream ssl)
+        private bool Handshake(Stream ssl)
         {
             var request = new StringBuilder();
             while (!request.ToString().EndsWith("\r\n\r\n"))
                 request.Append((char)ssl.ReadByte());
             string[] lines = request.ToString().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
             RequestedPaths.Add(lines[0].Split(' ')[1]);
-            string key = Array.Find(lines, line => line.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase)).Substring(18).Trim();
+            string key = Array.Find(lines, line => line.StartsWith("Sec-WebSocket-Key:", StringComparison.OrdinalIgnoreCase))?.Substring(18).Trim();
+            if (key == null)
+            {
+                string length = Array.Find(lines, line => line.StartsWith("Content-Length:", StringComparison.OrdinalIgnoreCase))?.Substring(15).Trim();
+                Received.Add(Encoding.UTF8.GetString(ReadExactly(ssl, int.Parse(length ?? "0"))));
+                byte[] ok = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
+                ssl.Write(ok, 0, ok.Length);
+                return false;
+            }
             string accept = Convert.ToBase64String(SHA1.Create().ComputeHash(Encoding.ASCII.GetBytes(key + "258EAFA5-E914-47DA-95CA-C5AB0DC85B11")));
             byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 101 Switching Protocols\r\nUpgrade: websocket\r\nConnection: Upgrade\r\nSec-WebSocket-Accept: " + accept + "\r\n\r\n");
             ssl.Write(answer, 0, answer.Length);
+            return true;
         }
 
         // One client frame (always masked; the client sends each message in one frame).

@@ -215,7 +215,7 @@ namespace QuaneVik.Services.HttpClient {
                     case ContentType.Json:
                         break;
                     case ContentType.URLEncoded:
-                        UrlContent = Uri.EscapeDataString(ContentObject);
+                        UrlContent = string.Join("&", Array.ConvertAll(ContentObject.Split('&'), Field => string.Join("=", Array.ConvertAll(Field.Split('='), Uri.EscapeDataString))));
                         break;
                     default:
                         Logger.Instance?.Error($"Unhandled APIType received : {ContentType}");
