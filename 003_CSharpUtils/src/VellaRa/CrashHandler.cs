@@ -325,17 +325,23 @@ namespace CrashHandler
             try
             {
                 byte[] MessageBytes = new byte[2048];
+                string PendingMessage = string.Empty;
                 while (PipeServer.IsConnected)
                 {
                     int BytesRead = await PipeServer.ReadAsync(MessageBytes, 0, MessageBytes.Length);
                     if (BytesRead > 0)
                     {
-                        string Message = Encoding.ASCII.GetString(MessageBytes);
+                        // each message ends with a new line: a read may hold a part of one, or several
+                        string[] Messages = (PendingMessage + Encoding.ASCII.GetString(MessageBytes, 0, BytesRead)).Split('\n');
+                        PendingMessage = Messages[Messages.Length - 1];
                         Array.Clear(MessageBytes, 0, MessageBytes.Length);
                         
-                        if (!string.IsNullOrEmpty(Message))
+                        foreach (string Message in Messages.Take(Messages.Length - 1))
                         {
-                            HandleReceivedMessage(Message,PipeServer);
+                            if (!string.IsNullOrEmpty(Message))
+                            {
+                                HandleReceivedMessage(Message,PipeServer);
+                            }
                         }
                     }
                 }
@@ -375,7 +381,7 @@ namespace CrashHandler
                                                                     ProcessDetails.IsParent, ProcessDetails.IsCriticalChild, false,
                                                                     RunningProcess.ProcessName, RunningProcess.MainModule.FileName, ProcessDetails.CommandLine, RunningProcess));
                         ActivePipesDictionary.TryAdd(ProcessDetails.PID, PipeServer);
-                        byte[] StartedMonitoringMsgCmd = Encoding.ASCII.GetBytes(StartedMonitoringCmd);
+                        byte[] StartedMonitoringMsgCmd = Encoding.ASCII.GetBytes(StartedMonitoringCmd + "\n");
                         PipeServer.Write(StartedMonitoringMsgCmd, 0, StartedMonitoringMsgCmd.Length);
                         
                         Logger.Instance?.Info(string.Format("{0} is being monitored. IsParent: {1}. IsCritialChild {2}. CurrentRelaunchedCount {3}. MaxRelaunchCount {4}",
@@ -631,7 +637,7 @@ namespace CrashHandler
                 {
                     ProcessRelaunched   CrashedRelaunchedProcess    = new ProcessRelaunched(RelaunchedProcess.Id, RelaunchedProcess.ProcessName);
                     string         CrashRelaunchedProcessJSON   = ProcessRelaunchedCmd + " " + JsonConvert.SerializeObject(CrashedRelaunchedProcess, Formatting.None);
-                    byte[]         CrashRelaunchedProcessBytes  = Encoding.ASCII.GetBytes(CrashRelaunchedProcessJSON);
+                    byte[]         CrashRelaunchedProcessBytes  = Encoding.ASCII.GetBytes(CrashRelaunchedProcessJSON + "\n");
                             
                     ParentPipeStream.Write(CrashRelaunchedProcessBytes, 0, CrashRelaunchedProcessBytes.Length);
                 }
@@ -738,7 +744,7 @@ namespace CrashHandler
                 {
                     MaximumRelaunchLimitReached    LimitReachedProcess    = new MaximumRelaunchLimitReached(ProcessDetails.ProcessID, ProcessDetails.ProcessName);
                     string                         LimitReachedProcessJSON   = MaximumRelaunchLimitReachedCmd + " " + JsonConvert.SerializeObject(LimitReachedProcess, Formatting.None);
-                    byte[]                         LimitReachedProcessBytes  = Encoding.ASCII.GetBytes(LimitReachedProcessJSON);
+                    byte[]                         LimitReachedProcessBytes  = Encoding.ASCII.GetBytes(LimitReachedProcessJSON + "\n");
                             
                     ParentPipeStream.Write(LimitReachedProcessBytes, 0, LimitReachedProcessBytes.Length);
                     Logger.Instance?.Info("Not relaunching child process(" + ProcessDetails.ProcessName + ") since crash limit reached", "InformMaxRelaunchCountReachedToParent");
@@ -780,7 +786,7 @@ namespace CrashHandler
                     ProcessRelaunchDictionary.TryAdd(ProcessDetails.ProcessID, ProcessDetails);
                     RelaunchAckRequired    RelaunchAckRequired    = new RelaunchAckRequired(ProcessDetails.ProcessID, ProcessDetails.ProcessName);
                     string                 RelaunchAckRequiredJSON   = RelaunchAckRequiredCmd + " " + JsonConvert.SerializeObject(RelaunchAckRequired, Formatting.None);
-                    byte[]                 RelaunchAckRequiredBytes  = Encoding.ASCII.GetBytes(RelaunchAckRequiredJSON);
+                    byte[]                 RelaunchAckRequiredBytes  = Encoding.ASCII.GetBytes(RelaunchAckRequiredJSON + "\n");
                             
                     ParentPipeStream.Write(RelaunchAckRequiredBytes, 0, RelaunchAckRequiredBytes.Length);
                     Logger.Instance?.Info("Ack requested from parent to relaunch child process(" + ProcessDetails.ProcessName + ")", "RequestRelaunchAckFromParent");

@@ -241,6 +241,7 @@ namespace CSharpUtils.CrashHandlerUtil
             try
             {
                 ReadBuffer = new byte[2048];
+                string pendingMessage = string.Empty;
 
                 while (PipeClient.IsConnected)
                 {
@@ -248,9 +249,14 @@ namespace CSharpUtils.CrashHandlerUtil
 
                     if (bytesRead > 0)
                     {
-                        string message = Encoding.ASCII.GetString(ReadBuffer, 0, bytesRead);
+                        // each message ends with a new line: a read may hold a part of one, or several
+                        string[] messages = (pendingMessage + Encoding.ASCII.GetString(ReadBuffer, 0, bytesRead)).Split('\n');
+                        pendingMessage = messages[messages.Length - 1];
                         Array.Clear(ReadBuffer, 0, ReadBuffer.Length);
-                        HandleReceivedMessage(message);
+                        for (int index = 0; index < messages.Length - 1; index++)
+                        {
+                            HandleReceivedMessage(messages[index]);
+                        }
                     }
                 }
             }
@@ -315,7 +321,7 @@ namespace CSharpUtils.CrashHandlerUtil
             {
                 if (PipeClient != null && PipeClient.IsConnected)
                 {
-                    byte[] bytes = Encoding.ASCII.GetBytes(Message + "");
+                    byte[] bytes = Encoding.ASCII.GetBytes(Message + "\n");
                     PipeClient.Write(bytes, 0, bytes.Length);
                 }
                 else
