@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using CSharpUtils.WebSocketUtils.ProxyDetector;
 using Xunit;
 using CrashHandlerUtil = CSharpUtils.CrashHandlerUtil.CrashHandlerUtil;
@@ -71,6 +72,14 @@ namespace Evdeza.Tests
                 CrashHandlerUtil.Instance.ClosePipe();
             }
             CSharpUtils.Logger.Logger.Instance.DestroyLogger();
+        }
+
+        [Fact]
+        public void WithoutACrashHandlerTheAppStopsWaitingForItsPipe()
+        {
+            Assert.True(CrashHandlerUtil.CreateInstance(Guid.NewGuid().ToString("N"), "127.0.0.1", ""));
+
+            Assert.True(Task.Run(() => CrashHandlerUtil.Instance.ConnectToPipe()).Wait(30000));
         }
 
         private static string ReadShared(string path)

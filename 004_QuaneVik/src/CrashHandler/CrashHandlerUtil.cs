@@ -221,9 +221,9 @@ namespace CSharpUtils.CrashHandlerUtil
         {
             try
             {
-                // connect to crash handler named pipe
+                // connect to crash handler named pipe, waiting at most 10 seconds for the crash handler to open it
                 PipeClient = new NamedPipeClientStream(".", CrashHandlerPipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
-                PipeClient.Connect();                
+                PipeClient.Connect(10000);
 
                 // initiate recieving messages from pipe.
                 HandleRecievedMessagesAsync();
