@@ -39,34 +39,12 @@ namespace Evdeza.Tests
                 Assert.StartsWith("application/json", request.ContentType);
                 Assert.Equal(report, Encoding.UTF8.GetString(request.Body));
 
-                CrashHandlerUtil.Instance.NotifyProperEnd();
-                CrashHandlerUtil.Instance.ClosePipe();
-            }
-            CSharpUtils.Logger.Logger.Instance.DestroyLogger();
-        }
-
-        [Fact]
-        public void AReportLongerThanOneReadAndAReportSentRightAfterItAreBothPosted()
-        {
-            string key = Guid.NewGuid().ToString("N");
-            string log = Path.Combine(Path.GetTempPath(), "crashhandler-" + key + ".log");
-            CSharpUtils.Logger.Logger.Instance.InitializeLogger(log);
-            using (var server = new LoopbackHttpServer())
-            {
-                var proxy = new ProxyDetector();
-                proxy.DetectProxy("127.0.0.1");
-                new CrashHandler.CrashHandler(key, proxy);
-                Assert.True(CrashHandlerUtil.CreateInstance(key, "127.0.0.1", "-k " + key));
-                CrashHandlerUtil.Instance.ConnectToPipe();
-                CrashHandlerUtil.Instance.InitiateAppMonitoring(true, false, 10);
-                Assert.True(SpinWait.SpinUntil(() => ReadShared(log).Contains("Started monitoring ack recieved"), 15000));
-
+                // A report longer than one read of the pipe, and a report sent right after it.
                 string longReport = "{\"stack\":\"" + new string('x', 3000) + "\"}";
-                string shortReport = "{\"exception\":\"TimeoutException\"}";
                 CrashHandlerUtil.Instance.RequestReportException(server.BaseUrl + "api/crash", longReport);
-                CrashHandlerUtil.Instance.RequestReportException(server.BaseUrl + "api/crash", shortReport);
-                var posted = new[] { server.NextRequest(), server.NextRequest() }.Select(request => request == null ? null : Encoding.UTF8.GetString(request.Body));
-                Assert.Equal(new[] { longReport, shortReport }.OrderBy(body => body), posted.OrderBy(body => body));
+                CrashHandlerUtil.Instance.RequestReportException(server.BaseUrl + "api/crash", report);
+                var posted = new[] { server.NextRequest(), server.NextRequest() }.Select(next => next == null ? null : Encoding.UTF8.GetString(next.Body));
+                Assert.Equal(new[] { longReport, report }.OrderBy(body => body), posted.OrderBy(body => body));
 
                 CrashHandlerUtil.Instance.NotifyProperEnd();
                 CrashHandlerUtil.Instance.ClosePipe();
