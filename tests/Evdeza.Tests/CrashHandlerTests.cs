@@ -53,11 +53,12 @@ namespace Evdeza.Tests
         }
 
         [Fact]
-        public void WithoutACrashHandlerTheAppStopsWaitingForItsPipe()
+        public async Task WithoutACrashHandlerTheAppStopsWaitingForItsPipe()
         {
             Assert.True(CrashHandlerUtil.CreateInstance(Guid.NewGuid().ToString("N"), "127.0.0.1", ""));
 
-            Assert.True(Task.Run(() => CrashHandlerUtil.Instance.ConnectToPipe()).Wait(30000));
+            Task connect = Task.Run(() => CrashHandlerUtil.Instance.ConnectToPipe());
+            Assert.Same(connect, await Task.WhenAny(connect, Task.Delay(30000)));
         }
 
         private static string ReadShared(string path)
